@@ -1,0 +1,198 @@
+using System.ComponentModel;
+
+namespace ALDEREL.PTZ.Core
+{
+    /// <summary>
+    /// Hitachi协议.
+    /// </summary>
+    [DisplayName("Hitachi")]
+    class ProtocolHitachi : ProtocolBase
+    {
+        #region C & D
+        /// <summary>
+        /// 协议长度(固定长度).
+        /// </summary>
+        private const int ProtocolLength = 11;
+
+        /// <summary>
+        /// Packets are framed by STX at offset 0 and ETX at offset 9, with the checksum after ETX
+        /// at offset 10.
+        /// </summary>
+        private const byte STX = 0xA0;
+        private const byte ETX = 0xAF;
+
+        /// <summary>
+        /// 最小的P/T速度.
+        /// </summary>
+        private const int MinPanTiltSpeed = 0x00;
+        /// <summary>
+        /// 最大的P/T速度.
+        /// </summary>
+        private const int MaxPanTiltSpeed = 0x11;
+
+        /// <summary>
+        /// 最小的ZOOM速度.
+        /// </summary>
+        private const int MinZoomSpeed = 0x00;
+        /// <summary>
+        /// 最大的ZOOM速度.
+        /// </summary>
+        private const int MaxZoomSpeed = 0x08;
+        #endregion
+
+        #region E
+        public ProtocolHitachi()
+        {
+            this.capabilities[PtzCapability.Iris] = false;
+            this.capabilities[PtzCapability.AutoFocus] = false;
+            this.data = new byte[ProtocolLength];
+            // The frame bytes and byte 2 are written once here; the command methods rewrite only
+            // bytes 1 and 3-8 and the checksum.
+            this.data[0] = STX;
+            this.data[2] = 0x00;
+            this.data[9] = ETX;
+            this.length = ProtocolLength;
+
+        }
+        #endregion
+
+        #region F
+        protected override void Focus(FocusSubFunction subFunc)
+        {
+            this.data[1] = this.address;
+            switch (subFunc)
+            {
+                case FocusSubFunction.Auto:
+                    // Auto and Manual set length to 0 and send nothing, and length is never set
+                    // back to ProtocolLength in this class, so later commands also go out with
+                    // length 0.
+                    this.length = 0;
+                    break;
+                case FocusSubFunction.Manual:
+                    this.length = 0;
+                    break;
+                case FocusSubFunction.Far:
+                    this.data[3] = 0x01;
+                    break;
+                case FocusSubFunction.Near:
+                    this.data[3] = 0x02;
+                    break;
+                case FocusSubFunction.Stop:
+                    // Stop leaves byte 3 as it was, so it holds whatever the previous command
+                    // wrote there.
+                    break;
+            }
+            this.data[4] = 0x00;
+            this.data[5] = 0x00;
+            this.data[6] = 0x00;
+            this.data[7] = 0x40;
+            this.data[8] = 0xFF;
+            // The checksum covers offsets 1 through 9, so it includes ETX but not STX.
+            this.data[10] = PtzHelper.HitachiSum(this.data, 1, 9, 0xFF);
+        }
+        #endregion
+
+        #region P
+        protected override void FreeMove(byte[] coordinates)
+        {
+            this.data[1] = this.address;
+
+            FreeMoveItem item = new FreeMoveItem(coordinates);
+
+            this.data[3] = 0x00;
+            this.data[4] = 0x00;
+            switch (item.PanTiltWay)
+            {
+                case Direction.East:
+                    this.data[4] |= 0x02;
+                    break;
+                case Direction.South:
+                    this.data[4] |= 0x10;
+                    break;
+                case Direction.West:
+                    this.data[4] |= 0x04;
+                    break;
+                case Direction.North:
+                    this.data[4] |= 0x08;
+                    break;
+                case Direction.SouthEast:
+                    // The diagonal codes here are not the OR of their two axis bits; for example
+                    // SouthEast is 0x0A, not South 0x10 plus East 0x02.
+                    this.data[4] |= 0x0A;
+                    break;
+                case Direction.SouthWest:
+                    this.data[4] |= 0x0C;
+                    break;
+                case Direction.NorthEast:
+                    this.data[4] |= 0x12;
+                    break;
+                case Direction.NorthWest:
+                    this.data[4] |= 0x14;
+                    break;
+            }
+            if (item.ZoomWay == Direction.ZoomIn)
+            {
+                this.data[4] |= 0x20;
+            }
+            else if (item.ZoomWay == Direction.ZoomOut)
+            {
+                this.data[4] |= 0x40;
+            }
+
+            // Maps 0-63 onto 0-0x11, the camera's pan/tilt speed range.
+            data[5] = (byte)PtzHelper.NormalizeValue(item.PanSpeed, 0x00, 0x3F, MinPanTiltSpeed, MaxPanTiltSpeed);
+            data[6] = (byte)PtzHelper.NormalizeValue(item.TiltSpeed, 0x00, 0x3F, MinPanTiltSpeed, MaxPanTiltSpeed);
+
+            int speed = item.ZoomSpeed;
+            // A zoom speed of 0xFF marks variable speed and is sent as the fixed value 0x04.
+            if (speed == 0xFF)
+            {
+                //可变speed
+                data[7] = 0x04;
+            }
+            else
+            {
+                // Maps 0-100 onto 0-8.
+                data[7] = (byte)PtzHelper.NormalizeValue(item.ZoomSpeed, 0x00, 0x64, MinZoomSpeed, MaxZoomSpeed);
+            }
+            data[8] = 0xFF;
+            this.data[10] = PtzHelper.HitachiSum(this.data, 1, 9, 0xFF);
+        }
+        #endregion
+
+        #region S
+        protected override void StopAction()
+        {
+            // Stopping is a FreeMove with no direction and zero speeds.
+            FreeMove(new byte[] { /*Flag*/0xFF, /*PanSpeed*/0x00, /*TiltSpeed*/0x00, /*ZoomSpeed*/0xFF, /*Command*/0x00 });
+        }
+        #endregion
+
+        #region P
+        protected override void Preset(PresetSubFunction subFunc, byte index)
+        {
+            this.data[1] = this.address;
+            this.data[3] = 0x00;
+
+            switch (subFunc)
+            {
+                case PresetSubFunction.Set:
+                    this.data[4] = 0x03;
+                    break;
+                case PresetSubFunction.Go:
+                    this.data[4] = 0x07;
+                    break;
+                case PresetSubFunction.Clear:
+                    this.data[4] = 0x05;
+                    break;
+            }
+            // Bytes 6-8 are padding filled with 0xFF.
+            this.data[5] = index;
+            this.data[6] = 0xFF;
+            this.data[7] = 0xFF;
+            this.data[8] = 0xFF;
+            this.data[10] = PtzHelper.HitachiSum(this.data, 1, 9, 0xFF);
+        }
+        #endregion
+    }
+}

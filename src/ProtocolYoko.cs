@@ -1,0 +1,208 @@
+using System.ComponentModel;
+
+namespace ALDEREL.PTZ.Core
+{
+    /// <summary>
+    /// Six-byte frame: camera address, keyboard address, opcode, two data bytes and an XOR
+    /// checksum.
+    /// </summary>
+    [DisplayName("Yoko")]
+    class ProtocolYoko : ProtocolBase
+    {
+        const int ProtocolLength = 6;
+        const byte KeyBoardAddress = 0xF0;
+        /// <summary>
+        /// Opcode sent last and the data byte that stops it, used by StopAction to build the
+        /// matching stop.
+        /// </summary>
+        byte _preivousOpCode;
+        byte _stopCode;
+        public ProtocolYoko()
+        {
+            Capabilities[PtzCapability.AutoFocus] = true;
+            data = new byte[ProtocolLength];
+            length = ProtocolLength;
+        }
+       
+        protected override void Focus(FocusSubFunction subFunc)
+        {            
+            switch (subFunc)
+            {
+                case FocusSubFunction.Auto:
+                case FocusSubFunction.Manual:
+                    // Auto and Manual send the same command, so this protocol has one focus mode
+                    // toggle.
+                    FillCommand((byte)0x26, 0x01, 0x00);
+                    break;
+                case FocusSubFunction.Far:
+                    FillCommand((byte)0x25, (byte)0x01, 0x00);
+                    break;
+                case FocusSubFunction.Near:
+                    FillCommand((byte)0x25, (byte)0x00, 0x00);
+                    break;
+                case FocusSubFunction.Stop:
+                    FillCommand((byte)0x25, 0x04, 0x00);
+                    break;
+            }
+          
+        }
+    
+        protected override void Iris(IrisSubFunction subFunc)
+        {
+            switch (subFunc)
+            {
+                case IrisSubFunction.Auto:
+                case IrisSubFunction.Manual:
+                    throw new UnsupportedException("YOKO doesn't support auto/manual iris command");                    
+
+                case IrisSubFunction.Open:
+                    FillCommand((byte)0x23, (byte)0x02, 0x00);
+                    break;
+                case IrisSubFunction.Close:
+                    FillCommand((byte)0x23, (byte)0x03, 0x00);
+                    break;
+                case IrisSubFunction.Stop:
+                    FillCommand((byte)0x23, (byte)0x05, 0x00);
+                    break;
+            }
+            
+        }
+    
+        protected override void Preset(PresetSubFunction subFunc, byte index)
+        {
+            switch (subFunc)
+            {
+                case PresetSubFunction.Set:                    
+                    FillCommand(0x1D, 0x00, index);
+                    break;
+
+                case PresetSubFunction.Go:                   
+                    FillCommand(0x11, 0x00, index);
+                    break;
+
+                // Clear sends nothing and leaves the previous frame in the buffer.
+                case PresetSubFunction.Clear:
+                    // not doing anything
+                    break;
+            }
+        }
+
+        protected override void FreeMove(byte[] coordinates)
+        {
+            FreeMoveItem item = new FreeMoveItem(coordinates);  
+            // Pan, Tilt
+            if (item.PanTiltWay != Direction.Invalid)
+            {
+                Direction way = item.PanTiltWay;
+                // Speed 0..63 scales to 1..6: 63 gives 6, 0 gives 1.
+                byte panSpeed = (byte)(coordinates[1] * 6 / 64 + 1);
+                byte tiltSpeed = (byte)(coordinates[2] * 6 / 64 + 1);
+
+                // The protocol moves on one axis at a time, so a diagonal keeps only the faster
+                // axis, and ties go to pan.
+                if (panSpeed >= tiltSpeed)
+                {
+                    // regards as moving horizontaly when pan speed equal to tilt speed
+                    switch (way)
+                    {
+                        case Direction.NorthEast:
+                        case Direction.SouthEast:
+                            way = Direction.East;
+                            break;
+                        case Direction.NorthWest:
+                        case Direction.SouthWest:
+                            way = Direction.West;
+                            break;
+                    }
+                }
+                else
+                {
+                    // regards as moving vertically
+                    switch (way)
+                    {
+                        case Direction.NorthEast:
+                        case Direction.NorthWest:
+                            way = Direction.North;
+                            break;
+                        case Direction.SouthEast:
+                        case Direction.SouthWest:
+                            way = Direction.South;
+                            break;
+                    }
+                }
+
+                switch (way)
+                {
+                    case Direction.East:
+                        FillCommand(0x18, 0x00, (byte)panSpeed);
+                        // FillCommand already stored 0x18; this overwrite makes the stop use the
+                        // axis opcode, 0x13 for pan or 0x14 for tilt.
+                        _preivousOpCode = (byte)0x13;
+                        _stopCode = 0x00;
+                        break;
+                    case Direction.South:
+                        FillCommand(0x18, 0x03, (byte)tiltSpeed);
+                        _preivousOpCode = (byte)0x14;
+                        _stopCode = 0x00;
+                        break;
+                    case Direction.West:
+                        FillCommand(0x18, 0x01, (byte)panSpeed);
+                        _preivousOpCode = (byte)0x13;
+                        _stopCode = 0x00;
+                        break;
+                    case Direction.North:
+                        FillCommand(0x18, 0x02, (byte)tiltSpeed);
+                        _preivousOpCode = (byte)0x14;
+                        _stopCode = 0x00;
+                        break;
+                }
+            }
+
+            else if (item.ZoomWay != Direction.Invalid)
+            {
+                switch (item.ZoomWay)
+                {
+                    case Direction.ZoomIn:
+                        FillCommand((byte)0x24, 0x01, 0x00);
+                        // The zoom stop keeps opcode 0x24, which FillCommand stored, with data
+                        // byte 0x04.
+                        _stopCode = 0x04;
+                        break;
+                    case Direction.ZoomOut:
+                        FillCommand((byte)0x24, 0x00, 0x00);
+                        _stopCode = 0x04;
+                        break;
+                }
+            }
+            else
+            {
+                // No pan/tilt and no zoom means stop whatever was last started.
+                StopAction();
+            }
+        }
+
+        protected override void Initialize()
+        {
+            FillCommand(0x00, 0x00, 0x00);
+        }
+
+        protected override void StopAction()
+        {          
+            // _stopCode and the opcode set by the last move pick which motion stops; before any
+            // move both are zero.
+            FillCommand(_preivousOpCode, _stopCode, 0x00);
+        }
+
+        private void FillCommand(byte opCode, byte data1, byte data2)
+        {
+            data[0] = Address;
+            data[1] = 0xF0;
+            data[2] = opCode;
+            data[3] = data1;
+            data[4] = data2;
+            data[5] = PtzHelper.XorSum(data, 0, 5);
+            // Every command, stop frames included, updates the remembered opcode.
+            _preivousOpCode = opCode;
+        }
+    }
+}
