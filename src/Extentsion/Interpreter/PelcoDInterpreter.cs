@@ -12,8 +12,7 @@ namespace ALDEREL.PTZ.Core.Extentsion.Interpreter
         private BasicCommandByte ChecksumCmd;
         public PelcoDInterpreter()
         {
-            // This interpreter reports ProtocolType.PelcoP.
-            Protocol = ProtocolType.PelcoP;
+            Protocol = ProtocolType.PelcoD;
 
             SyncCmd = new ReadableCommandByte(0xFF, true, "Sync");
             // The address range is 0 to 31, so address zero is accepted.

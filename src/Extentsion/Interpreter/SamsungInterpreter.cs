@@ -17,6 +17,7 @@ namespace ALDEREL.PTZ.Core.Extentsion.Interpreter
         private ReadableCommandByte ChecksumCmd;
         public SamsungInterpreter()
         {
+            Protocol = ProtocolType.Samsung;
             StartCmd = new ReadableCommandByte(0xA0, true, "Start");
             // The sender address is fixed at 0x00 and read-only; only the target is user-set.
             SenderCmd = new ReadableCommandByte(0x00, true, "Sender Addr");

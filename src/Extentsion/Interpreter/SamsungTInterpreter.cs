@@ -14,12 +14,12 @@ namespace ALDEREL.PTZ.Core.Extentsion.Interpreter
         private ReadableCommandByte ChecksumCmd;
         public SamsungTInterpreter()
         {
+            Protocol = ProtocolType.SamsungT;
             StartCmd = new ReadableCommandByte(0xA0, true, "Start");
             SenderCmd = new ReadableCommandByte(0x00, true, "Host ID");
             // The camera ID range is 1 to 255; zero is excluded.
             TargetCmd = new UserInputCommandByte("Camera ID", true, new MinMaxRange(1, 255));
-            // The end byte is 0xAF.
-            EndCmd = new ReadableCommandByte(0xAF, true, "Start");
+            EndCmd = new ReadableCommandByte(0xAF, true, "End");
             ChecksumCmd = new ReadableCommandByte(0x00, true, "Checksum");
         }
 
