@@ -58,8 +58,8 @@ namespace ALDEREL.PTZ.Core.Extentsion.Interpreter
                     continue;
                 }
                 // With a nine-slot template, Count - 1 is 8, equal to the number of bytes
-                // collected so far.
-                results.Add(PtzHelper.AddSum(results.ToArray(), 1, command.Bytes.Count - 1, 0xFF));
+                // collected so far. The sum is inverted as in ProtocolSamsung: 0xFF minus the sum.
+                results.Add(PtzHelper.HitachiSum(results.ToArray(), 1, command.Bytes.Count - 1, 0xFF));
             }
             return results.ToArray();
 
