@@ -7,10 +7,9 @@ namespace ALDEREL.PTZ.Core
     class ProtocolADAscii : ProtocolBase
     {
         /// <summary>
-        /// PackCommand writes into this buffer without bounds checks, so a command string longer
-        /// than 6 characters throws IndexOutOfRangeException.
+        /// The longest command, a diagonal with zoom such as "2Ra2UaWa", has 8 characters.
         /// </summary>
-        private const int ProtocolLength = 6;
+        private const int ProtocolLength = 8;
         private const string unsupportedInfo = "AD ASCII protocol doesn't support this operation. ";
         private const string EastCode = "Ra";
         private const string WestCode = "La";
@@ -100,8 +99,8 @@ namespace ALDEREL.PTZ.Core
         protected override void FreeMove(byte[] coordinates)
         {
             FreeMoveItem free = new FreeMoveItem(coordinates);
-            // Pan/tilt and zoom are concatenated into one string; a diagonal plus zoom can reach 9
-            // characters, beyond the 6-byte buffer.
+            // Pan/tilt and zoom are concatenated into one string; a diagonal plus zoom can reach 8
+            // characters.
             string command = "";
 
             switch (free.PanTiltWay)

@@ -81,8 +81,7 @@ namespace ALDEREL.PTZ.Core
             switch (subFunc)
             {
                 case AuxSubFunction.On:
-                    // Each aux output uses two bytes from the table, so index must be 0 to 2;
-                    // length is not set here and keeps its previous value.
+                    // Each aux output uses two bytes from the table, so index must be 0 to 2.
                     data[0] = AuxOnCodes[2 * index];
                     data[1] = AuxOnCodes[2 * index + 1];
                     break;
@@ -93,7 +92,7 @@ namespace ALDEREL.PTZ.Core
             }
 
             AssignAddress(data, ConvertAddress());
-           
+            length = 2;
         }
 
         protected override void Preset(PresetSubFunction subFunc, byte index)

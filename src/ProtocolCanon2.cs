@@ -47,8 +47,9 @@ namespace ALDEREL.PTZ.Core
 
         public ProtocolCanon2()
         {
-            // 64 bytes must hold the longest serialised chain, here four frames with their delays.
-            data = new byte[ProtocolLength];
+            // The buffer must hold the longest serialised chain, four frames with their delays
+            // (72 bytes).
+            data = new byte[2 * ProtocolLength];
 
             data[0] = Header;
             length = ProtocolLength;

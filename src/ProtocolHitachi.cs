@@ -59,13 +59,13 @@ namespace ALDEREL.PTZ.Core
         #region F
         protected override void Focus(FocusSubFunction subFunc)
         {
+            this.length = ProtocolLength;
             this.data[1] = this.address;
             switch (subFunc)
             {
                 case FocusSubFunction.Auto:
-                    // Auto and Manual set length to 0 and send nothing, and length is never set
-                    // back to ProtocolLength in this class, so later commands also go out with
-                    // length 0.
+                    // Auto and Manual set length to 0 and send nothing; every command sets the
+                    // full length again.
                     this.length = 0;
                     break;
                 case FocusSubFunction.Manual:
@@ -78,8 +78,7 @@ namespace ALDEREL.PTZ.Core
                     this.data[3] = 0x02;
                     break;
                 case FocusSubFunction.Stop:
-                    // Stop leaves byte 3 as it was, so it holds whatever the previous command
-                    // wrote there.
+                    this.data[3] = 0x00;
                     break;
             }
             this.data[4] = 0x00;
@@ -95,6 +94,7 @@ namespace ALDEREL.PTZ.Core
         #region P
         protected override void FreeMove(byte[] coordinates)
         {
+            this.length = ProtocolLength;
             this.data[1] = this.address;
 
             FreeMoveItem item = new FreeMoveItem(coordinates);
@@ -116,18 +116,17 @@ namespace ALDEREL.PTZ.Core
                     this.data[4] |= 0x08;
                     break;
                 case Direction.SouthEast:
-                    // The diagonal codes here are not the OR of their two axis bits; for example
-                    // SouthEast is 0x0A, not South 0x10 plus East 0x02.
-                    this.data[4] |= 0x0A;
-                    break;
-                case Direction.SouthWest:
-                    this.data[4] |= 0x0C;
-                    break;
-                case Direction.NorthEast:
+                    // Each diagonal is the OR of its two axis bits, e.g. South 0x10 plus East 0x02.
                     this.data[4] |= 0x12;
                     break;
-                case Direction.NorthWest:
+                case Direction.SouthWest:
                     this.data[4] |= 0x14;
+                    break;
+                case Direction.NorthEast:
+                    this.data[4] |= 0x0A;
+                    break;
+                case Direction.NorthWest:
+                    this.data[4] |= 0x0C;
                     break;
             }
             if (item.ZoomWay == Direction.ZoomIn)
@@ -171,6 +170,7 @@ namespace ALDEREL.PTZ.Core
         #region P
         protected override void Preset(PresetSubFunction subFunc, byte index)
         {
+            this.length = ProtocolLength;
             this.data[1] = this.address;
             this.data[3] = 0x00;
 

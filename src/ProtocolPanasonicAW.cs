@@ -17,7 +17,7 @@ namespace ALDEREL.PTZ.Core
     [DisplayName("Panasonic AW")]
     internal class ProtocolPanasonicAW:ProtocolBase
     {
-        private PropertyPanasonicAW _properties;
+        private PropertyPanasonicAW _properties = new PropertyPanasonicAW();
 
         //References of Iris values:
         //F1.8    #IRIAXI555     5DC
@@ -391,6 +391,7 @@ namespace ALDEREL.PTZ.Core
                     presetCmd += "R";
                     break;
                 case PresetSubFunction.Clear:
+                    presetCmd += "C";
                     break;
                 default:
                     break;

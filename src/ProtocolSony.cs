@@ -388,8 +388,7 @@ namespace ALDEREL.PTZ.Core
 
                 bool found_start = false;
                 bool found_end = false;
-                // The scan bound uses the command length field, not the bytes received so far.
-                for (int index = 0; index < length - 1; index++)
+                for (int index = 0; index < response_length - 1; index++)
                 {
                     // The reply header carries the address in the high nibble: address 1 gives
                     // 0x90.
