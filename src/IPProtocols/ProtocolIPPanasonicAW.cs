@@ -151,12 +151,16 @@ namespace ALDEREL.PTZ.Core.IPProtocols
             {
                 _properties = form.Properties as PropertyPanasonicAW;
             }
-            return SerializationHelper<PropertyPanasonicAW>.SaveToString(_properties);
+            string text = SerializationHelper<PropertyPanasonicAW>.SaveToString(_properties);
+            // The inner protocol builds the commands, so it gets the same settings.
+            _protocol.SetProperties(text);
+            return text;
         }
 
         public override void SetProperties(string properties)
         {
             base.SetProperties(properties);
+            _protocol.SetProperties(properties);
             // An unreadable or empty string falls back to default properties, so _properties is
             // never null afterwards.
             _properties = SerializationHelper<PropertyPanasonicAW>.LoadFromString(properties);
