@@ -11,6 +11,7 @@ namespace StubCamera
     {
         public class PresetPosition
         {
+            public string Token { get; set; }
             public string Name { get; set; }
             public int Pan { get; set; }
             public int Tilt { get; set; }

@@ -5,8 +5,9 @@ using System.Threading;
 namespace StubCamera
 {
     /// <summary>
-    /// StubCamera.exe port [user password]: serves the HTTP camera on 127.0.0.1 and prints each
-    /// request until it is stopped.
+    /// StubCamera.exe port [user password]: serves the HTTP camera and the ONVIF device on
+    /// 127.0.0.1, answers WS-Discovery probes on the same UDP port, and prints each request until
+    /// it is stopped.
     /// </summary>
     public static class Program
     {
@@ -20,7 +21,8 @@ namespace StubCamera
             }
             var camera = args.Length == 3 ? new HttpCamera(port, args[1], args[2]) : new HttpCamera(port);
             camera.Start();
-            Console.WriteLine("Stand-in camera on http://127.0.0.1:{0}/", port);
+            new DiscoveryResponder(port, camera.Onvif.DeviceServiceUrl).Start();
+            Console.WriteLine("Stand-in camera on http://127.0.0.1:{0}/, ONVIF device service {1}, discovery on UDP port {0}", port, camera.Onvif.DeviceServiceUrl);
             Thread.Sleep(Timeout.Infinite);
             return 0;
         }
