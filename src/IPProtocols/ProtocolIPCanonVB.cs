@@ -107,7 +107,7 @@ namespace ALDEREL.PTZ.Core.IPProtocols
             get
             {
                 string folder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
-                string path = folder + "\\Serial Port Tool\\PTZ Controller\\IPCam\\CanonVB";
+                string path = Path.Combine(folder, "Serial Port Tool", "PTZ Controller", "IPCam", "CanonVB");
                 if (!Directory.Exists(path)) Directory.CreateDirectory(path);
                 return Path.Combine(path, _ip + ".json");
             }

@@ -97,8 +97,7 @@ namespace ALDEREL.PTZ.Core.Tests
             ProtocolIPBase canon = Connect("Canon", _camera);
 
             Send(canon, PtzFunction.Preset, (byte)PresetSubFunction.Set, 3);
-            string folder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-            string file = Path.Combine(folder + "\\Serial Port Tool\\PTZ Controller\\IPCam\\CanonVB", "127.0.0.1.json");
+            string file = Path.Combine(_folder, "config", "Serial Port Tool", "PTZ Controller", "IPCam", "CanonVB", "127.0.0.1.json");
             var preset = JObject.Parse(File.ReadAllText(file))["Presets"].Single();
             _camera.State.Pan = _camera.State.Tilt = _camera.State.Zoom = 0;
             Send(Connect("Canon", _camera), PtzFunction.Preset, (byte)PresetSubFunction.Go, 3);
