@@ -50,7 +50,7 @@ namespace ALDEREL.PTZ.Core.Onvif.WsSecurity
         /// <summary>
         /// Base64(SHA-1(nonce + created + password)).
         /// </summary>
-        public static string Digest(byte[] nonce, string created, string password)
+        private static string Digest(byte[] nonce, string created, string password)
         {
             byte[] text = Encoding.UTF8.GetBytes(created + password);
             byte[] input = new byte[nonce.Length + text.Length];
