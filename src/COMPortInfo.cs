@@ -140,7 +140,7 @@ namespace ALDEREL.PTZ.Core
             IntPtr tSet = SetupDiGetClassDevs(ref guid, 0, System.IntPtr.Zero, DIGCF_DEVICEINTERFACE | DIGCF_PRESENT);
             // SetupDiGetClassDevs reports failure as INVALID_HANDLE_VALUE (-1), so the loop runs
             // only on a real set.
-            if (tSet.ToInt32() != -1)
+            if (tSet.ToInt64() != -1)
             {
                 bool Success = true;
                 int i = 0;

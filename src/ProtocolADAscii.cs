@@ -54,8 +54,8 @@ namespace ALDEREL.PTZ.Core
                     PackCommand("Ca");
                     break;
                 case IrisSubFunction.Stop:
-                    // Stop packs nothing, so Length and data keep whatever the previous command
-                    // left.
+                    // Stop sends nothing, so the repeated open or close command ends.
+                    this.Length = 0;
                     break;
             }
         }
@@ -74,7 +74,7 @@ namespace ALDEREL.PTZ.Core
                     PackCommand(command);
                     break;
                 case PresetSubFunction.Clear:
-                    break;
+                    throw new UnsupportedException(unsupportedInfo);
                 default:
                     break;
             }
@@ -93,6 +93,7 @@ namespace ALDEREL.PTZ.Core
                     PackCommand("Na");
                     break;
                 case FocusSubFunction.Stop:
+                    this.Length = 0;
                     break;
             }
         }
@@ -202,6 +203,7 @@ namespace ALDEREL.PTZ.Core
 
         protected override void StopAction()
         {
+            this.Length = 0;
         }
 
         protected override void AUX(AuxSubFunction subFunc, int index)

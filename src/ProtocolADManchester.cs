@@ -45,6 +45,7 @@ namespace ALDEREL.PTZ.Core
                     length = 2;
                     break;
                 case FocusSubFunction.Stop:
+                    length = 0;
                     break;
             }
         }

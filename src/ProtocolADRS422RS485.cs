@@ -147,9 +147,8 @@ namespace ALDEREL.PTZ.Core
                     }
                     break;
 
-                // Clear packs nothing, leaving the previous command in data and length.
                 case PresetSubFunction.Clear:
-                    break;
+                    throw new UnsupportedException(unsupportedInfo);
             }
         }
 

@@ -47,9 +47,7 @@ namespace ALDEREL.PTZ.Core
                     FillPresetAUXCommand(0x05, index - 1);
                     break; 
                 case PresetSubFunction.Clear:
-                    // Clear builds no command, so data and length keep whatever the previous call
-                    // left.
-                    break;
+                    throw new UnsupportedException(unsupportedInfo);
                 default:
                     break;
             }

@@ -139,7 +139,7 @@ namespace ALDEREL.PTZ.Core
                     FillRegularCommand(GoToPresetCommandID, index);
                     break;
                 case PresetSubFunction.Clear:
-                    break;
+                    throw new UnsupportedException(UnsupportedInfo);
                 default:
                     break;
             }

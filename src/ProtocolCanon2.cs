@@ -95,7 +95,7 @@ namespace ALDEREL.PTZ.Core
                     FillGotoPreset(GoToPresetCommandID, index);
                     break;
                 case PresetSubFunction.Clear:
-                    break;
+                    throw new UnsupportedException(UnsupportedInfo);
                 default:
                     break;
             }

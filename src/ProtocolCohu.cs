@@ -48,15 +48,15 @@ namespace ALDEREL.PTZ.Core
             }
 
             int value = (int)index;
-            // Presets 0-47 map to 0x10-0x3F. Higher presets map from 0x60 using value % 47, e.g.
-            // 48 gives 0x61 and 63 gives 0x70.
+            // Presets 0-47 map to 0x10-0x3F and presets 48-63 to 0x60-0x6F, e.g. 48 gives 0x60
+            // and 63 gives 0x6F.
             if (value <= 47)
             {
                 value = 0x010 + value;
             }
             else
             {
-                value = 0x60 + value % 47;
+                value = 0x60 + value - 48;
             }
 
             switch (subFunc)

@@ -99,6 +99,8 @@ namespace ALDEREL.PTZ.Core
             FreeMoveItem freeMove = new FreeMoveItem(coordinates);
             List<byte[]> commandList = new List<byte[]>();
             #region PT
+            // A move along one axis stops the other one if it was driven, e.g. east after
+            // north-east stops the tilt.
             switch (freeMove.PanTiltWay)
             {
                 case Direction.East:
@@ -106,18 +108,34 @@ namespace ALDEREL.PTZ.Core
                     // parameter from 1 to about 250.
                     commandList.Add(PackPTZCmd(0x04, freeMove.PanSpeed / 64f));
                     _pan = 0x04;
+                    if (_tilt > 0)
+                    {
+                        commandList.Add(PackPTZCmd(_tilt, -1f));
+                    }
                     break;
                 case Direction.West:
                     commandList.Add(PackPTZCmd(0x03, freeMove.PanSpeed / 64f));
                     _pan = 0x03;
+                    if (_tilt > 0)
+                    {
+                        commandList.Add(PackPTZCmd(_tilt, -1f));
+                    }
                     break;
                 case Direction.South:
                     commandList.Add(PackPTZCmd(0x06, freeMove.TiltSpeed / 64f));
                     _tilt = 0x06;
+                    if (_pan > 0)
+                    {
+                        commandList.Add(PackPTZCmd(_pan, -1f));
+                    }
                     break;
                 case Direction.North:
                     commandList.Add(PackPTZCmd(0x05, freeMove.TiltSpeed / 64f));
                     _tilt = 0x05;
+                    if (_pan > 0)
+                    {
+                        commandList.Add(PackPTZCmd(_pan, -1f));
+                    }
                     break;
                 case Direction.NorthEast:
                     commandList.Add(PackPTZCmd(0x04, freeMove.PanSpeed / 64f));

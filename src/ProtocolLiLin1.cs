@@ -28,7 +28,7 @@ namespace ALDEREL.PTZ.Core
         #region E
         public ProtocolLiLin1()
         {
-            this.Capabilities[PtzCapability.ClearPreset] = true;
+            this.Capabilities[PtzCapability.ClearPreset] = false;
             this.Capabilities[PtzCapability.AutoFocus] = true;
             this.Capabilities[PtzCapability.AutoIris] = true;
             // Sized at 256 so the eight-packet preset Set sequence fits once it is serialized.
@@ -200,7 +200,7 @@ namespace ALDEREL.PTZ.Core
                     break;
                 case PresetSubFunction.Clear:
                     //LiLinV1不支持Clear
-                    break;
+                    throw new UnsupportedException(unsupportedInfo);
             }
 
             

@@ -88,21 +88,19 @@ namespace ALDEREL.PTZ.Core
                 case MenuSubFunction.Open:
                     //呼出菜单      
                     FillCommand();
-                    // Byte 2 is not rewritten here, so it keeps the value from the previous
-                    // command.
-                    this.data[3] = 0x00;
-                    this.data[4] = 0x1A;
+                    this.data[2] = 0x00;
+                    this.data[3] = 0x1A;
+                    this.data[4] = 0x00;
                     this.data[5] = 0x00;
-                    this.data[6] = 0x00;
                     SetCheckNum();
                     break;
                 case MenuSubFunction.Close:
                     //退出菜单
                     FillCommand();
-                    this.data[3] = 0x00;
-                    this.data[4] = 0x1B;
+                    this.data[2] = 0x00;
+                    this.data[3] = 0x1B;
+                    this.data[4] = 0x00;
                     this.data[5] = 0x00;
-                    this.data[6] = 0x00;
                     SetCheckNum();
                     break;
                 case MenuSubFunction.CursorUp:

@@ -214,15 +214,15 @@ namespace ALDEREL.PTZ.Core
         {
             FormatCommands(1);
             Direction direction = (Direction)coordinates[0];
-            // Example: an input of 64 gives 16 and an input of 32 gives 8. The results are stored
-            // as raw bytes in positions 15 and 16.
+            // Example: an input of 63 gives 15 and an input of 32 gives 8. The results are stored
+            // as hex digit characters in positions 15 and 16, e.g. 15 as 'F'.
             int x = ((MaxMoveSpeed * coordinates[1]) / 64);
             int y = ((MaxMoveSpeed * coordinates[2]) / 64);
             // Direction fills bytes 12 to 14 and speed fills bytes 15 and 16, so together they
             // fill the whole sub-command. A direction not in the switch leaves bytes 12 to 14
             // unset.
             FillDirectionCommand(direction);
-            FillSpeedCommand((byte)x, (byte)y);
+            FillSpeedCommand((byte)string.Format("{0:X}", x)[0], (byte)string.Format("{0:X}", y)[0]);
         }
 
         protected override void BackLightOpen() 

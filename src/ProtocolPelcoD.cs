@@ -84,13 +84,14 @@ namespace ALDEREL.PTZ.Core
 			    //FF001100ZZZZyy --- zoom position is ZZZZ/65535*100%.
 
 			    byte[] cmd=new byte[]{0xFF,address,0x00/*blank*/,0x51/*pan query*/,0x00/*blank*/,0x00/*blank*/,0x00/*blank*/};
-			    // Each reply is read after a fixed 100 ms wait and parsed from bytes 4 and 5, with
-			    // no check of the count or the reply type.
+			    // Each reply is read after a fixed 100 ms wait and parsed from bytes 4 and 5; a short
+			    // reply or one of another type (0x59 pan, 0x5B tilt, 0x5D zoom) gives false.
 			    byte[] response=new byte[7];
 			    cmd[6]=PtzHelper.AddSum(cmd,1,cmd.Length-1,0xFF);
 			    output.Write(cmd,0,cmd.Length);
 			    System.Threading.Thread.Sleep(100);
 			    int count=output.Read(response,0,response.Length);
+			    if(count<response.Length || response[3]!=0x59) return false;
 			
 			    // Hundredths of a degree, e.g. 0x2328 = 9000 gives 90.00.
 			    pan=((response[4]<<8)+response[5])/100.0;
@@ -99,6 +100,7 @@ namespace ALDEREL.PTZ.Core
 			    output.Write(cmd,0,cmd.Length);
 			    System.Threading.Thread.Sleep(100);
 			    count=output.Read(response,0,response.Length);
+			    if(count<response.Length || response[3]!=0x5B) return false;
 			    tilt=((response[4]<<8)+response[5])/100.0;
 
 			    cmd[3]=0x55;//zoom query
@@ -106,6 +108,7 @@ namespace ALDEREL.PTZ.Core
 			    output.Write(cmd,0,cmd.Length);
 			    System.Threading.Thread.Sleep(100);
 			    count=output.Read(response,0,response.Length);
+			    if(count<response.Length || response[3]!=0x5D) return false;
 			    // Scales 0..0xFFFF to 0..100, e.g. 0x8000 gives about 50.0.
 			    zoom=((response[4]<<8)+response[5])*100.0/0xffff;
 		    }

@@ -303,8 +303,12 @@ namespace ALDEREL.PTZ.Core
                 // do nothing, because it's already stopped
             }
 
-            // in case either Pan/Tilt or Zoom needs to work
-            droot.Add(new DelayedCommandItem(_properties.CommandDelay, data, length));
+            // in case neither Pan/Tilt nor Zoom needs to work, nothing is sent
+            if (droot.Count == 0)
+            {
+                length = 0;
+                return;
+            }
 
             // serialize
             var bytes = DelayedCommandSerializer.Serialize(droot);
@@ -374,14 +378,14 @@ namespace ALDEREL.PTZ.Core
 
         /// <summary>
         /// Loops until a frame starting with the reply header and ending with 0xFF is found; with
-        /// no reply it never returns.
+        /// no such frame within about a second it returns null.
         /// </summary>
         byte[] ReadResponse(AsyncOutputterBase output)
         {
             byte[] result = new byte[ProtocolLength];
             int response_length = 0;
             byte[] buffer = null;
-            while (true)
+            for (int attempt = 0; attempt < 100; attempt++)
             {
                 int count = output.Read(result, response_length, result.Length - response_length);
                 response_length += count;

@@ -6,11 +6,11 @@ namespace ALDEREL.PTZ.Core
     {
         public override void AbsolutePanAndTilt(int speed, int panPosition, int tiltPosition)
         {
-            if (panPosition < 0 && panPosition > 3600)
+            if (panPosition < 0 || panPosition > 3600)
             {
                 throw new Exception("Pan value out of range. Expected 0~3600. ");
             }
-            if (tiltPosition < -300 && tiltPosition > 900)
+            if (tiltPosition < -300 || tiltPosition > 900)
             {
                 throw new Exception("Tilt value out of range. Expected -300~900. ");
             }

@@ -12,8 +12,8 @@ namespace ALDEREL.PTZ.Core
         const int ProtocolLength = 6;
         const byte KeyBoardAddress = 0xF0;
         /// <summary>
-        /// Opcode sent last and the data byte that stops it, used by StopAction to build the
-        /// matching stop.
+        /// Opcode of the last pan, tilt or zoom move and the data byte that stops it, used by
+        /// StopAction to build the matching stop.
         /// </summary>
         byte _preivousOpCode;
         byte _stopCode;
@@ -80,10 +80,8 @@ namespace ALDEREL.PTZ.Core
                     FillCommand(0x11, 0x00, index);
                     break;
 
-                // Clear sends nothing and leaves the previous frame in the buffer.
                 case PresetSubFunction.Clear:
-                    // not doing anything
-                    break;
+                    throw new UnsupportedException("YOKO doesn't support clear preset command");
             }
         }
 
@@ -135,8 +133,7 @@ namespace ALDEREL.PTZ.Core
                 {
                     case Direction.East:
                         FillCommand(0x18, 0x00, (byte)panSpeed);
-                        // FillCommand already stored 0x18; this overwrite makes the stop use the
-                        // axis opcode, 0x13 for pan or 0x14 for tilt.
+                        // The stop uses the axis opcode, 0x13 for pan or 0x14 for tilt.
                         _preivousOpCode = (byte)0x13;
                         _stopCode = 0x00;
                         break;
@@ -164,12 +161,13 @@ namespace ALDEREL.PTZ.Core
                 {
                     case Direction.ZoomIn:
                         FillCommand((byte)0x24, 0x01, 0x00);
-                        // The zoom stop keeps opcode 0x24, which FillCommand stored, with data
-                        // byte 0x04.
+                        // The zoom stop uses opcode 0x24 with data byte 0x04.
+                        _preivousOpCode = (byte)0x24;
                         _stopCode = 0x04;
                         break;
                     case Direction.ZoomOut:
                         FillCommand((byte)0x24, 0x00, 0x00);
+                        _preivousOpCode = (byte)0x24;
                         _stopCode = 0x04;
                         break;
                 }
@@ -189,7 +187,7 @@ namespace ALDEREL.PTZ.Core
         protected override void StopAction()
         {          
             // _stopCode and the opcode set by the last move pick which motion stops; before any
-            // move both are zero.
+            // move both are zero. Focus, iris and preset commands leave them as they are.
             FillCommand(_preivousOpCode, _stopCode, 0x00);
         }
 
@@ -201,8 +199,6 @@ namespace ALDEREL.PTZ.Core
             data[3] = data1;
             data[4] = data2;
             data[5] = PtzHelper.XorSum(data, 0, 5);
-            // Every command, stop frames included, updates the remembered opcode.
-            _preivousOpCode = opCode;
         }
     }
 }

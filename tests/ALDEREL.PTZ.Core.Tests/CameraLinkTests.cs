@@ -56,6 +56,27 @@ namespace ALDEREL.PTZ.Core.Tests
             Assert.Equal(new[] { 0.466, 0.2048, 1.6384 }, new[] { pan, tilt, zoom });
         }
 
+        /// <summary>
+        /// A serial line with no camera on it: nothing written is ever answered.
+        /// </summary>
+        private class NoCamera : ALDEREL.PTZ.Core.Output.AsyncOutputterBase
+        {
+            public override void Write(byte[] buffer, int offset, int count) { }
+
+            public override int Read(byte[] buffer, int offset, int count) { return 0; }
+        }
+
+        [Fact]
+        public void PositionQueriesWithoutAReplyFail()
+        {
+            ProtocolBase sony = ProtocolBase.Create("Sony(VISCA)");
+            Task<bool> query = Task.Run(() => sony.QueryPosition(new NoCamera(), out _, out _, out _));
+
+            Assert.False(ProtocolBase.Create("Pelco D").QueryPosition(new NoCamera(), out _, out _, out _));
+            Assert.True(query.Wait(5000), "QueryPosition did not return.");
+            Assert.False(query.Result);
+        }
+
         [Fact]
         public void PanasonicAWStepsTheIrisFromTheCachedPosition()
         {

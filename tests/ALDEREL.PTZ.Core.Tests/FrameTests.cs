@@ -12,6 +12,7 @@ namespace ALDEREL.PTZ.Core.Tests
     {
         private const byte NE = (byte)Direction.NorthEast;
         private const byte In = (byte)Direction.ZoomIn;
+        private const byte None = (byte)Direction.Invalid;
 
         internal static string Frame(ProtocolBase protocol)
         {
@@ -55,7 +56,7 @@ namespace ALDEREL.PTZ.Core.Tests
         [InlineData("Pelco P", "A0 00 00 2A 20 10 AF 15")]
         [InlineData("Samsung", "A0 00 01 01 20 06 20 10 A7")]
         [InlineData("Samsung-T", "A0 01 00 00 2A 14 0A 02 00 AF B4")]
-        [InlineData("Sony(VISCA)", "50: 81 01 06 01 0C 05 02 01 FF | 50: 81 01 04 07 02 FF | 50: 81 01 04 07 02 FF")]
+        [InlineData("Sony(VISCA)", "50: 81 01 06 01 0C 05 02 01 FF | 50: 81 01 04 07 02 FF")]
         [InlineData("Yoko", "01 F0 18 00 04 ED")]
         public void FreeMoveFrame(string displayName, string expected)
         {
@@ -70,12 +71,14 @@ namespace ALDEREL.PTZ.Core.Tests
         [InlineData("Canon VC", PtzFunction.Preset, new byte[] { (byte)PresetSubFunction.Go, 5 }, "FF 30 31 00 8A 35 EF")]
         [InlineData("Canon XU/BU", PtzFunction.StopAction, null, "10: FF 30 30 01 53 30 EF | 10: FF 30 30 01 A2 30 EF | 10: FF 30 30 01 A1 31 EF")]
         [InlineData("Cohu", PtzFunction.SelectCamera, null, "F8 01 73 32 8A")]
+        [InlineData("Cohu", PtzFunction.Preset, new byte[] { (byte)PresetSubFunction.Go, 48 }, "F8 01 48 60 81")]
         [InlineData("Eagle PT", PtzFunction.Focus, new byte[] { (byte)FocusSubFunction.Far }, "FF 01 0A 7F 0A")]
         [InlineData("ERNA", PtzFunction.Preset, new byte[] { (byte)PresetSubFunction.Set, 9 }, "10: 02 01 06 09 12 | 10: 02 01 05 09 11")]
         [InlineData("Hitachi", PtzFunction.Preset, new byte[] { (byte)PresetSubFunction.Go, 5 }, "A0 01 00 00 07 05 FF FF FF AF F5")]
         [InlineData("LG-MULTIX", PtzFunction.Preset, new byte[] { (byte)PresetSubFunction.Go, 5 }, "E5 01 01 A4 05 00 80 10")]
         [InlineData("Merit LiLin 1", PtzFunction.Preset, new byte[] { (byte)PresetSubFunction.Set, 9 }, "10: 41 09 00 | 10: 01 01 83 | 10: 01 04 98 | 10: 01 10 FF | 10: 01 20 FF | 10: 01 00 D4 | 10: 01 00 D5 | 10: 81 03 64")]
         [InlineData("Merit LiLin 2", PtzFunction.AUX, new byte[] { (byte)AuxSubFunction.On, 1 }, "E0 01 00 0D 00 02 10")]
+        [InlineData("Merit LiLin 2", PtzFunction.Menu, new byte[] { (byte)MenuSubFunction.Open }, "E0 01 00 1A 00 00 1B")]
         [InlineData("Panasonic AW", PtzFunction.Preset, new byte[] { (byte)PresetSubFunction.Clear, 7 }, "23 43 30 37 0D")]
         [InlineData("Panasonic AW", PtzFunction.Iris, new byte[] { (byte)IrisSubFunction.Open }, "23 41 58 49 30 38 38 0D")]
         [InlineData("Panasonic KXC", PtzFunction.StopAction, null, "10: 4D | 10: 4A")]
@@ -103,10 +106,41 @@ namespace ALDEREL.PTZ.Core.Tests
             Assert.Equal("A0 01 00 00 00 00 00 40 FF AF BF", Frame(hitachi));
         }
 
+        [Fact]
+        public void StopsEndTheMotionInsteadOfRepeatingTheCommandBefore()
+        {
+            ProtocolBase manchester = Prepare("AD Manchester", PtzFunction.Focus, (byte)FocusSubFunction.Far);
+            manchester.Prepare(PtzFunction.Focus, new[] { (byte)FocusSubFunction.Stop });
+            Assert.Equal(0, manchester.Length);
+            ProtocolBase ascii = Prepare("AD ASCII", PtzFunction.FreeMove, NE, 32, 16, In, 20);
+            ascii.Prepare(PtzFunction.StopAction, null);
+            Assert.Equal(0, ascii.Length);
+
+            ProtocolBase eagle = Prepare("Eagle PT", PtzFunction.FreeMove, NE, 32, 16, In, 20);
+            eagle.Prepare(PtzFunction.FreeMove, new byte[] { (byte)Direction.East, 32, 0, None, 0 });
+            Assert.Equal("50: FF 01 04 7F 04 | 50: FF 01 05 00 06 | 50: FF 01 07 00 08", Frame(eagle));
+
+            ProtocolBase yoko = Prepare("Yoko", PtzFunction.FreeMove, (byte)Direction.East, 32, 0, None, 0);
+            yoko.Prepare(PtzFunction.Focus, new[] { (byte)FocusSubFunction.Far });
+            yoko.Prepare(PtzFunction.FreeMove, new byte[] { None, 0, 0, None, 0 });
+            Assert.Equal("01 F0 13 00 00 E2", Frame(yoko));
+
+            ProtocolBase sony = Prepare("Sony(VISCA)", PtzFunction.Preset, (byte)PresetSubFunction.Go, 5);
+            sony.Prepare(PtzFunction.FreeMove, new byte[] { None, 0, 0, None, 0 });
+            Assert.Equal(0, sony.Length);
+        }
+
         [Theory]
         [InlineData("Pelco D", PtzFunction.Iris, (byte)IrisSubFunction.Auto, "Pelco D doesn't support auto/manual iris command. ")]
         [InlineData("AD Manchester", PtzFunction.Preset, (byte)PresetSubFunction.Clear, "AD-Manchester doesn't support clear preset command.")]
         [InlineData("Canon VC", PtzFunction.Iris, (byte)IrisSubFunction.Open, "Not implemented")]
+        [InlineData("Canon VC", PtzFunction.Preset, (byte)PresetSubFunction.Clear, "Canon protocol doesn't support this command.")]
+        [InlineData("Canon XU/BU", PtzFunction.Preset, (byte)PresetSubFunction.Clear, "Canon XU/BU protocol doesn't support this command.")]
+        [InlineData("AD ASCII", PtzFunction.Preset, (byte)PresetSubFunction.Clear, "AD ASCII protocol doesn't support this operation. ")]
+        [InlineData("AD RS422/485", PtzFunction.Preset, (byte)PresetSubFunction.Clear, "AD RS422/485 protocol doesn't support this operation. ")]
+        [InlineData("Bosch", PtzFunction.Preset, (byte)PresetSubFunction.Clear, "Bosch protocol doesn't support this operation. ")]
+        [InlineData("Merit LiLin 1", PtzFunction.Preset, (byte)PresetSubFunction.Clear, "LiLin1 protocol doesn't support this operation.")]
+        [InlineData("Yoko", PtzFunction.Preset, (byte)PresetSubFunction.Clear, "YOKO doesn't support clear preset command")]
         public void UnsupportedSubFunctionsThrow(string displayName, PtzFunction function, byte subFunction, string message)
         {
             var error = Assert.Throws<UnsupportedException>(() => Prepare(displayName, function, subFunction, 1));
