@@ -93,7 +93,7 @@ namespace ALDEREL.PTZ.Core.IPProtocols
             switch (toDoType)
             {
                 case PtzFunction.Initialization:
-                    Initialize();
+                    text = Initialize();
                     break;
                 case PtzFunction.SelectCamera:
                     break;
@@ -139,7 +139,8 @@ namespace ALDEREL.PTZ.Core.IPProtocols
             {
                 // A protocol may return several commands joined by '|'. Each is sent on its own,
                 // with a CommandInterval pause after it, and a failing command does not stop the
-                // ones after it.
+                // ones after it; the first failure is thrown once they have all been sent.
+                Exception error = null;
                 string[] commands = text.Split("|".ToCharArray());
                 foreach (string cmd in commands)
                 {
@@ -157,10 +158,12 @@ namespace ALDEREL.PTZ.Core.IPProtocols
                         }
                         Thread.Sleep(CommandInterval);
                     }
-                    catch (Exception)
+                    catch (Exception e)
                     {
+                        if (error == null) error = e;
                     }
                 }
+                if (error != null) throw error;
             }
         }
 

@@ -155,8 +155,8 @@ namespace ALDEREL.PTZ.Core.IPProtocols
         }
 
         /// <summary>
-        /// Any read or parse failure, such as a missing file or invalid JSON, replaces the config
-        /// with defaults and overwrites the file, dropping stored presets and iris.
+        /// Any read or parse failure, such as a missing or empty file or invalid JSON, replaces the
+        /// config with defaults and overwrites the file, dropping stored presets and iris.
         /// </summary>
         private void LoadVBConfig()
         {
@@ -167,6 +167,8 @@ namespace ALDEREL.PTZ.Core.IPProtocols
                 {
                     json = reader.ReadToEnd();
                     _config = JsonConvert.DeserializeObject<CanonVBConfig>(json);
+                    // An empty file deserializes to null and is replaced with defaults as well.
+                    if (_config == null) throw new InvalidDataException("The settings file is empty.");
                 }
             }
             catch (Exception)

@@ -30,7 +30,7 @@ namespace ALDEREL.PTZ.Core.IPProtocols
                 base.Capabilities[PtzCapability.Focus] = true;
                 base.Capabilities[PtzCapability.AutoFocus] = true;
                 base.Capabilities[PtzCapability.Iris] = false;
-                base.Capabilities[PtzCapability.Preset] = true;
+                base.Capabilities[PtzCapability.Preset] = _hasPreset;
                 return capabilities;
             }
             set { capabilities = value; }
@@ -134,21 +134,18 @@ namespace ALDEREL.PTZ.Core.IPProtocols
                     break;
             }
 
-            string zoomParam = string.Empty;
             switch (item.ZoomWay)
             {
                 case Direction.ZoomIn:
                     zoomZoom = 3;
-                    zoomParam = "up";
                     break;
                 case Direction.ZoomOut:
                     zoomZoom = -3;
-                    zoomParam = "down";
                     break;
             }
 
-            // With no zoom direction, times is sent empty.
-            string zoomData = "cgi-bin/camctrl?times=" + zoomParam;
+            // With no zoom direction, zoom=0 stops the zoom, as in StopAction.
+            string zoomData = string.Format("{0}/{1}?zoom={2}", CgiPrefix, CamCtrl, zoomZoom);
             string ptData = string.Format("{0}/{1}?pan={2}&tilt={3}", CgiPrefix, CamCtrl, directionPan * zoomPan, directionTilt * zoomTilt);
 
             // Pan/tilt and zoom go out as two requests separated by '|'.

@@ -179,12 +179,12 @@ namespace ALDEREL.PTZ.Core.IPProtocols
             switch (subFunc)
             {
                 case PresetSubFunction.Set:
-                    //PresetCall={preset number},{Title},{move flag}
-                    url += string.Format("PresetCall={0},{1},off", index, string.Format("Preset{0:000}", index));
+                    //PresetSet={preset number},{Title},{thumbnail flag}
+                    url += string.Format("PresetSet={0},{1},off", index, string.Format("Preset{0:000}", index));
                     break;
                 case PresetSubFunction.Go:
-                    //PresetSet={preset number},{speed ratio},{title}  
-                    url += string.Format("PresetSet={0},{1}", index, speed);
+                    //PresetCall={preset number},{speed ratio}
+                    url += string.Format("PresetCall={0},{1}", index, speed);
                     break;
                 case PresetSubFunction.Clear:
                     url += string.Format("PresetClear={0}", index);

@@ -94,10 +94,12 @@ namespace ALDEREL.PTZ.Core.Tests
             _camera.State.Pan = 1200;
             _camera.State.Tilt = -300;
             _camera.State.Zoom = 4000;
+            string file = Path.Combine(_folder, "config", "Serial Port Tool", "PTZ Controller", "IPCam", "CanonVB", "127.0.0.1.json");
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, string.Empty);
             ProtocolIPBase canon = Connect("Canon", _camera);
 
             Send(canon, PtzFunction.Preset, (byte)PresetSubFunction.Set, 3);
-            string file = Path.Combine(_folder, "config", "Serial Port Tool", "PTZ Controller", "IPCam", "CanonVB", "127.0.0.1.json");
             var preset = JObject.Parse(File.ReadAllText(file))["Presets"].Single();
             _camera.State.Pan = _camera.State.Tilt = _camera.State.Zoom = 0;
             Send(Connect("Canon", _camera), PtzFunction.Preset, (byte)PresetSubFunction.Go, 3);
@@ -160,7 +162,7 @@ namespace ALDEREL.PTZ.Core.Tests
             ProtocolIPBase wv = Connect("Panasonic-WV", _camera);
 
             Send(wv, PtzFunction.FreeMove, NE, 32, 16, In, 20);
-            Assert.Equal(new[] { 2, 1, 1 }, Motion());
+            Assert.Equal(new[] { 2, 1, 3 }, Motion());
             Send(wv, PtzFunction.StopAction);
             Assert.Equal(new[] { 0, 0, 0 }, Motion());
             Send(wv, PtzFunction.Focus, (byte)FocusSubFunction.Far);
