@@ -87,6 +87,7 @@ namespace ALDEREL.PTZ.Core.Tests
             Assert.Equal(31, Assert.IsType<MinMaxRange>(address.Range).Max);
             Assert.IsType<BasicCommandByte>(back.Bytes[2]);
             Assert.Equal(interpreter.Interpret(command), interpreter.Interpret(back));
+            Assert.Equal(interpreter.Interpret(command), interpreter.Interpret((ExtendedCommand)command.Clone()));
         }
 
         [Fact]

@@ -27,7 +27,7 @@ namespace ALDEREL.PTZ.Core.Extentsion.Byte
         public override BaseCommandByte Clone()
         {
             // Range must be non-null; objects made with the parameterless constructor throw here.
-            return new UserInputCommandByte(this.Text, this.ReadOnly, this.Range.Clone() as IValueRange);
+            return new UserInputCommandByte(this.Text, this.ReadOnly, this.Range.Clone() as IValueRange) { Value = this.Value };
         }
     }
 }
