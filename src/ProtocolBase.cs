@@ -26,7 +26,7 @@ namespace ALDEREL.PTZ.Core
         protected List<PropertyItem> properties = new List<PropertyItem>();
         protected List<byte[]> extraCommands;
 
-        protected string an;
+        protected string rawProperties;
 
         protected Logger _logger = LogManager.GetCurrentClassLogger();
 
@@ -55,7 +55,6 @@ namespace ALDEREL.PTZ.Core
             // assemblies are never found.
             Assembly assembly = Assembly.GetAssembly(typeof(Controller));
 
-            List<String> keys = new List<string>();
             foreach (Type type in assembly.GetTypes())
             {
                 if (type.IsClass && type.IsSubclassOf(typeof(ProtocolBase)))
@@ -163,7 +162,7 @@ namespace ALDEREL.PTZ.Core
         public virtual void SetProperties(string properties)
         {
             // The raw string is stored as given, and nothing here parses it.
-            an = properties;
+            rawProperties = properties;
         }
 
         public virtual string ShowProperties()

@@ -22,12 +22,12 @@ namespace ALDEREL.PTZ.Core.IPProtocols
         protected string _user;
         protected string _pwd;
         protected int _port;
-        protected Alderel.PTZ.Core.Data.Camera.AuthenticationType _auth;
-        protected string ao;
+        protected AuthenticationType _auth;
+        protected string _rawProperties;
 
         protected Dictionary<PtzCapability, bool> capabilities = new Dictionary<PtzCapability, bool>();
 
-        public Alderel.PTZ.Core.Data.Preset[] InDevicePresets { get; set; }
+        public Preset[] InDevicePresets { get; set; }
         protected string _method = "GET";
 
         /// <summary>
@@ -39,23 +39,21 @@ namespace ALDEREL.PTZ.Core.IPProtocols
             ProtocolIPBase result = null;
 
             Assembly assembly = Assembly.GetAssembly(typeof(Controller));
-            List<string> list = new List<string>();
 
             foreach (Type type in assembly.GetTypes())
             {
                 if (type.IsClass && type.IsSubclassOf(typeof(ProtocolIPBase)))
                 {
-                    List<CustomAttributeData> list2 = new List<CustomAttributeData>(type.CustomAttributes);
-                    if (list2.Count > 0)
+                    List<CustomAttributeData> attributes = new List<CustomAttributeData>(type.CustomAttributes);
+                    if (attributes.Count > 0)
                     {
                         // Only the first custom attribute's first constructor argument is
                         // compared, so the naming attribute must be declared first on each
                         // subclass.
-                        string text = list2[0].ConstructorArguments[0].Value as string;
-                        if (text == protocol)
+                        string name = attributes[0].ConstructorArguments[0].Value as string;
+                        if (name == protocol)
                         {
-                            object obj = assembly.CreateInstance(type.FullName);
-                            result = (obj as ProtocolIPBase);
+                            result = assembly.CreateInstance(type.FullName) as ProtocolIPBase;
                         }
                     }
                 }
@@ -79,7 +77,8 @@ namespace ALDEREL.PTZ.Core.IPProtocols
         /// Only stores the connection settings. No request is sent until Send is called.
         /// </summary>
         public void Initialize(string ip, int port, AuthenticationType auth, string user, string pwd)
-        {            _ip = ip;
+        {
+            _ip = ip;
             _port = port;
             _auth = auth;
             _user = user;
@@ -169,12 +168,7 @@ namespace ALDEREL.PTZ.Core.IPProtocols
 
         public string SendCgi(string command)
         {
-            var url = RequestPrefix + command;
-
-            var result = string.Empty;
-            result = HttpHelper.SendGet(RequestPrefix + command, _auth, _user, _pwd);
-
-            return result;
+            return HttpHelper.SendGet(RequestPrefix + command, _auth, _user, _pwd);
         }
 
         private void LivePreview()
@@ -218,7 +212,7 @@ namespace ALDEREL.PTZ.Core.IPProtocols
 
         public virtual void SetProperties(string properties)
         {
-            ao = properties;
+            _rawProperties = properties;
         }
 
         public virtual string ShowProperties()
