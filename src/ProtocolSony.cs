@@ -100,7 +100,7 @@ namespace ALDEREL.PTZ.Core
             form.Properties = _properties;
             if (form.ShowDialog() == DialogResult.OK)
             {
-                _properties = form.Properties as PropertySony;
+                _properties = form.Properties;
             }
             return SerializationHelper<PropertySony>.SaveToString(_properties);
         }
@@ -130,8 +130,8 @@ namespace ALDEREL.PTZ.Core
                     data[2] = 0x04;
                     // 57 is decimal, not hex; it selects the exposure-mode register, unlike the
                     // 0x0B iris register.
-                    data[3] = (byte)57;
-                    data[4] = (byte)0x0B;
+                    data[3] = 57;
+                    data[4] = 0x0B;
                     data[5] = 0xFF;
                     length = 6;
                     break;
@@ -140,8 +140,8 @@ namespace ALDEREL.PTZ.Core
                     data[0] = (byte)(0x80 + ConvertAddress());
                     data[1] = 0x01;
                     data[2] = 0x04;
-                    data[3] = (byte)57;
-                    data[4] = (byte)0x3;
+                    data[3] = 57;
+                    data[4] = 0x3;
                     data[5] = 0xFF;
                     length = 6;
                     break;
@@ -192,7 +192,7 @@ namespace ALDEREL.PTZ.Core
                     data[1] = 0x01;
                     data[2] = 0x04;
                     // 56 is decimal; 0x02 selects auto and 0x03 manual focus.
-                    data[3] = (byte)56;
+                    data[3] = 56;
                     data[4] = 0x02;
                     data[5] = 0xFF;
                     length = 6;
@@ -202,7 +202,7 @@ namespace ALDEREL.PTZ.Core
                     data[0] = (byte)(0x80 + ConvertAddress());
                     data[1] = 0x01;
                     data[2] = 0x04;
-                    data[3] = (byte)56;
+                    data[3] = 56;
                     data[4] = 0x03;
                     data[5] = 0xFF;
                     length = 6;
@@ -250,7 +250,7 @@ namespace ALDEREL.PTZ.Core
         protected override void FreeMove(byte[] coordinates)
         {
             // initialize
-            var droot = new List<DelayedCommandItem>();
+            var commands = new List<DelayedCommandItem>();
             var item = new FreeMoveItem(coordinates);
 
             // 0xFF in a direction slot means stop; anything else with a nonzero speed means start.
@@ -259,7 +259,7 @@ namespace ALDEREL.PTZ.Core
                 // Pan, Tilt 
                 if (coordinates[1] > 0 || coordinates[2] > 0)
                 {
-                    droot.Add(PreparePanTiltItem(item));
+                    commands.Add(PreparePanTiltItem(item));
                     _stopFlags |= (int)StopBits.PanTiltBit;
                 }
             }
@@ -272,7 +272,7 @@ namespace ALDEREL.PTZ.Core
                     // repeated stop frames.
                     if ((_stopFlags & (int)StopBits.PanTiltBit) > 0)
                     {
-                        droot.Add(PreparePanTiltItem(item));
+                        commands.Add(PreparePanTiltItem(item));
                         _stopFlags &= ~(int)StopBits.PanTiltBit;
                     }
                     // do nothing, because it's already stopped
@@ -287,7 +287,7 @@ namespace ALDEREL.PTZ.Core
                 // Zoom
                 if (coordinates[4] > 0)
                 {
-                    droot.Add(PrepareZoomItem(item));
+                    commands.Add(PrepareZoomItem(item));
                     _stopFlags |= (int)StopBits.ZoomBits;
                 }
                 // if item speed is zero ignore it                
@@ -297,24 +297,24 @@ namespace ALDEREL.PTZ.Core
                 // stop only when it's moving
                 if ((_stopFlags & (int)StopBits.ZoomBits) > 0)
                 {
-                    droot.Add(PrepareZoomItem(item));
+                    commands.Add(PrepareZoomItem(item));
                     _stopFlags &= ~(int)StopBits.ZoomBits;
                 }
                 // do nothing, because it's already stopped
             }
 
             // in case neither Pan/Tilt nor Zoom needs to work, nothing is sent
-            if (droot.Count == 0)
+            if (commands.Count == 0)
             {
                 length = 0;
                 return;
             }
 
             // serialize
-            var bytes = DelayedCommandSerializer.Serialize(droot);
+            var bytes = DelayedCommandSerializer.Serialize(commands);
 
             // copy to internal buffer
-            System.Array.Copy(bytes, data, bytes.Length);
+            Array.Copy(bytes, data, bytes.Length);
             // The serialized list replaces the frame; the copy assumes it fits in the 256-byte
             // buffer.
             length = bytes.Length;
@@ -390,7 +390,6 @@ namespace ALDEREL.PTZ.Core
                 int count = output.Read(result, response_length, result.Length - response_length);
                 response_length += count;
 
-                bool found_start = false;
                 bool found_end = false;
                 for (int index = 0; index < response_length - 1; index++)
                 {
@@ -519,11 +518,11 @@ namespace ALDEREL.PTZ.Core
             int maxTiltSpeed = MaxMoveSpeedY;
             foreach (var item in Properties)
             {
-                if(item.Name == "MaxPan")
+                if(item.Name == PropertyItem.SonyMaxPan)
                 {
                     maxPanSpeed = Int32.Parse(item.Value);
                 }
-                if(item.Name == "MaxTilt")
+                if(item.Name == PropertyItem.SonyMaxTilt)
                 {
                     maxTiltSpeed = Int32.Parse(item.Value);
                 }
