@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 
 namespace ALDEREL.PTZ.Core
 {
@@ -98,7 +97,7 @@ namespace ALDEREL.PTZ.Core
             byte[] initCommand = DelayedCommandSerializer.Serialize(commands);
             // The serialised chain replaces the single frame in data, and length now covers the
             // whole chain.
-            Array.Copy(initCommand, this.data, (int)initCommand.Length);
+            Array.Copy(initCommand, this.data, initCommand.Length);
             this.length = initCommand.Length;
         }
 
@@ -157,8 +156,6 @@ namespace ALDEREL.PTZ.Core
                 int panSpeed = MinPanSpeed + (MaxPanSpeed - MinPanSpeed) * freeMove.PanSpeed / 63;
                 // Tilt uses the same mapping onto 8-622.
                 int tiltSpeed = MinTiltSpeed + (MaxTiltSpeed - MinTiltSpeed) * freeMove.TiltSpeed / 63;
-                // This stream is created but never written to.
-                MemoryStream ms = new MemoryStream(256);
                 this.FillAdvancedCommand(PanSpeedSetID, panSpeed);
                 
                 command = new DelayedCommandItem(CanonCommandDelay, data, this.length);
@@ -174,7 +171,7 @@ namespace ALDEREL.PTZ.Core
                 commandList.Add(command);
 
                 byte[] panTiltCommand = DelayedCommandSerializer.Serialize(commandList);
-                Array.Copy(panTiltCommand, this.data, (int)panTiltCommand.Length);
+                Array.Copy(panTiltCommand, this.data, panTiltCommand.Length);
                 this.length = panTiltCommand.Length;
             }
             else if (freeMove.ZoomWay != Direction.Invalid)
@@ -206,7 +203,7 @@ namespace ALDEREL.PTZ.Core
             commandList.Add(command);
 
             byte[] panTiltZoomCommand = DelayedCommandSerializer.Serialize(commandList);
-            Array.Copy(panTiltZoomCommand, this.data, (int)panTiltZoomCommand.Length);
+            Array.Copy(panTiltZoomCommand, this.data, panTiltZoomCommand.Length);
             this.length = panTiltZoomCommand.Length;
         }
         #region Private methods

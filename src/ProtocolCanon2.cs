@@ -147,7 +147,7 @@ namespace ALDEREL.PTZ.Core
             if (commandList.Count > 0)
             {
                 byte[] ptzCommndlist = DelayedCommandSerializer.Serialize(commandList);
-                Array.Copy(ptzCommndlist, this.data, (int)ptzCommndlist.Length);
+                Array.Copy(ptzCommndlist, this.data, ptzCommndlist.Length);
                 length = ptzCommndlist.Length;
             }
             else
@@ -179,7 +179,7 @@ namespace ALDEREL.PTZ.Core
             commandList.Add(command);
 
             byte[] panTiltZoomFocusCommand = DelayedCommandSerializer.Serialize(commandList);
-            Array.Copy(panTiltZoomFocusCommand, this.data, (int)panTiltZoomFocusCommand.Length);
+            Array.Copy(panTiltZoomFocusCommand, this.data, panTiltZoomFocusCommand.Length);
             length = panTiltZoomFocusCommand.Length;
         }
 
@@ -288,8 +288,8 @@ namespace ALDEREL.PTZ.Core
             data[4] = command;
             data[5] = (byte)(48 + (parameter >> 8));
             data[6] = (byte)(48 + (parameter & 0xFF));
-            data[7] = (byte)49;     // speed(x, 1<=x<=15), set to 1
-            data[8] = (byte)48;     // action(x, 0<=x<=3), default to 0
+            data[7] = 49;     // speed(x, 1<=x<=15), set to 1
+            data[8] = 48;     // action(x, 0<=x<=3), default to 0
             data[9] = EndMark;
 
             length = 10;
@@ -324,8 +324,8 @@ namespace ALDEREL.PTZ.Core
         {
             data[0] = Header;
             // The address is fixed at '0','0' and the Address property is not used.
-            data[1] = (byte)48;
-            data[2] = (byte)48;
+            data[1] = 48;
+            data[2] = 48;
         }
         #endregion
     }

@@ -47,7 +47,7 @@ namespace ALDEREL.PTZ.Core
                 throw new Exception("Invalid preset number");
             }
 
-            int value = (int)index;
+            int value = index;
             // Presets 0-47 map to 0x10-0x3F and presets 48-63 to 0x60-0x6F, e.g. 48 gives 0x60
             // and 63 gives 0x6F.
             if (value <= 47)
@@ -233,17 +233,17 @@ namespace ALDEREL.PTZ.Core
         {
             data = new byte[3 + cmd.Length];
             data[0] = 0xf8;
-            data[1] = (byte)address;
+            data[1] = address;
             for (int i = 0; i < cmd.Length; i++)
             {
                 data[2 + i] = (byte)(cmd[i]);
             }
             // The check byte is the low nibble of an XOR over the header, address and command
             // bytes, with bit 7 set so it stands apart from the ASCII command bytes.
-            data[2 + (int)cmd.Length] = (byte)((PtzHelper.XorSum(data, 0, 1 + (int)cmd.Length) & 0x0F) | 0x80);
+            data[2 + cmd.Length] = (byte)((PtzHelper.XorSum(data, 0, 1 + cmd.Length) & 0x0F) | 0x80);
             // This length is one short of the array, but callers then set length from data.Length,
             // which covers the check byte.
-            length = 3 + (int)cmd.Length - 1;
+            length = 3 + cmd.Length - 1;
             return data;
         }
 
@@ -251,7 +251,7 @@ namespace ALDEREL.PTZ.Core
         {
             data = new byte[5];
             data[0] = 0xf8;
-            data[1] = (byte)address;
+            data[1] = address;
             data[2] = byte1;
             data[3] = byte2;
             data[4] = (byte)((PtzHelper.XorSum(data, 0, 3) & 0x0F) | 0x80);

@@ -33,19 +33,19 @@ namespace ALDEREL.PTZ.Core
             switch (subFunc)
             {
                 case PresetSubFunction.Set:
-                    data[2] = (byte)0x01;
+                    data[2] = 0x01;
                     break;
                 case PresetSubFunction.Go:
-                    data[2] = (byte)0x02;
+                    data[2] = 0x02;
                     break;
                 case PresetSubFunction.Clear:
-                    data[2] = (byte)0x0E;
+                    data[2] = 0x0E;
                     break;
                 default:
                     break;
             }
             // The preset index is sent as given, with no offset.
-            data[3] = (byte)(index);
+            data[3] = index;
             this.FillCheckSum(data);
             this.length = SingleProtocolLength;
         }
@@ -72,12 +72,12 @@ namespace ALDEREL.PTZ.Core
                 case FocusSubFunction.Manual:
                     throw new UnsupportedException("Doesn't support auto/manual focus command");
                 case FocusSubFunction.Far:
-                    data[2] = (byte)0x0A;
+                    data[2] = 0x0A;
                     data[3] = 0x7F;
                     _focus = 0x0A;
                     break;
                 case FocusSubFunction.Near:
-                    data[2] = (byte)0x09;
+                    data[2] = 0x09;
                     data[3] = 0x7F;
                     _focus = 0x09;
                     break;
@@ -260,7 +260,7 @@ namespace ALDEREL.PTZ.Core
             }
             byte[] unionCommand = DelayedCommandSerializer.Serialize(commandList);
             // Four stop frames plus their delays must fit the 256-byte buffer.
-            Array.Copy(unionCommand, this.data, (int)unionCommand.Length);
+            Array.Copy(unionCommand, this.data, unionCommand.Length);
             length = unionCommand.Length;
         }
         #endregion

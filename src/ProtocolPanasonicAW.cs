@@ -56,11 +56,11 @@ namespace ALDEREL.PTZ.Core
         /// </summary>
         public override string ShowProperties()
         {
-            Forms.frmPanasonicAW frm = new Forms.frmPanasonicAW();
+            frmPanasonicAW frm = new frmPanasonicAW();
             frm.Properties = _properties;
             if (frm.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                _properties = frm.Properties as PropertyPanasonicAW;
+                _properties = frm.Properties;
             }
             return SerializationHelper<PropertyPanasonicAW>.SaveToString(_properties);
         }

@@ -187,8 +187,8 @@ namespace ALDEREL.PTZ.Core
 
         private void FillCommand()
         {
-            data[0] = (byte)0xa0;//STX
-	        data[1] = (byte)0x00;//Command 1(identification command)
+            data[0] = 0xa0;//STX
+	        data[1] = 0x00;//Command 1(identification command)
             // Address comes from the base class; the range here is the camera's, not enforced by
             // this code.
             data[2] = address;//Camera number: 1~255 (249~255: Command Protocol) 
@@ -209,7 +209,7 @@ namespace ALDEREL.PTZ.Core
         /// </summary>
         private byte FindDirection(Direction direction)
         {
-            byte dirCode = (byte)0;
+            byte dirCode = 0;
             switch(direction)
             {
                 case Direction.East:

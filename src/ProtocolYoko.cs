@@ -32,16 +32,16 @@ namespace ALDEREL.PTZ.Core
                 case FocusSubFunction.Manual:
                     // Auto and Manual send the same command, so this protocol has one focus mode
                     // toggle.
-                    FillCommand((byte)0x26, 0x01, 0x00);
+                    FillCommand(0x26, 0x01, 0x00);
                     break;
                 case FocusSubFunction.Far:
-                    FillCommand((byte)0x25, (byte)0x01, 0x00);
+                    FillCommand(0x25, 0x01, 0x00);
                     break;
                 case FocusSubFunction.Near:
-                    FillCommand((byte)0x25, (byte)0x00, 0x00);
+                    FillCommand(0x25, 0x00, 0x00);
                     break;
                 case FocusSubFunction.Stop:
-                    FillCommand((byte)0x25, 0x04, 0x00);
+                    FillCommand(0x25, 0x04, 0x00);
                     break;
             }
           
@@ -56,13 +56,13 @@ namespace ALDEREL.PTZ.Core
                     throw new UnsupportedException("YOKO doesn't support auto/manual iris command");                    
 
                 case IrisSubFunction.Open:
-                    FillCommand((byte)0x23, (byte)0x02, 0x00);
+                    FillCommand(0x23, 0x02, 0x00);
                     break;
                 case IrisSubFunction.Close:
-                    FillCommand((byte)0x23, (byte)0x03, 0x00);
+                    FillCommand(0x23, 0x03, 0x00);
                     break;
                 case IrisSubFunction.Stop:
-                    FillCommand((byte)0x23, (byte)0x05, 0x00);
+                    FillCommand(0x23, 0x05, 0x00);
                     break;
             }
             
@@ -132,24 +132,24 @@ namespace ALDEREL.PTZ.Core
                 switch (way)
                 {
                     case Direction.East:
-                        FillCommand(0x18, 0x00, (byte)panSpeed);
+                        FillCommand(0x18, 0x00, panSpeed);
                         // The stop uses the axis opcode, 0x13 for pan or 0x14 for tilt.
-                        _preivousOpCode = (byte)0x13;
+                        _preivousOpCode = 0x13;
                         _stopCode = 0x00;
                         break;
                     case Direction.South:
-                        FillCommand(0x18, 0x03, (byte)tiltSpeed);
-                        _preivousOpCode = (byte)0x14;
+                        FillCommand(0x18, 0x03, tiltSpeed);
+                        _preivousOpCode = 0x14;
                         _stopCode = 0x00;
                         break;
                     case Direction.West:
-                        FillCommand(0x18, 0x01, (byte)panSpeed);
-                        _preivousOpCode = (byte)0x13;
+                        FillCommand(0x18, 0x01, panSpeed);
+                        _preivousOpCode = 0x13;
                         _stopCode = 0x00;
                         break;
                     case Direction.North:
-                        FillCommand(0x18, 0x02, (byte)tiltSpeed);
-                        _preivousOpCode = (byte)0x14;
+                        FillCommand(0x18, 0x02, tiltSpeed);
+                        _preivousOpCode = 0x14;
                         _stopCode = 0x00;
                         break;
                 }
@@ -160,14 +160,14 @@ namespace ALDEREL.PTZ.Core
                 switch (item.ZoomWay)
                 {
                     case Direction.ZoomIn:
-                        FillCommand((byte)0x24, 0x01, 0x00);
+                        FillCommand(0x24, 0x01, 0x00);
                         // The zoom stop uses opcode 0x24 with data byte 0x04.
-                        _preivousOpCode = (byte)0x24;
+                        _preivousOpCode = 0x24;
                         _stopCode = 0x04;
                         break;
                     case Direction.ZoomOut:
-                        FillCommand((byte)0x24, 0x00, 0x00);
-                        _preivousOpCode = (byte)0x24;
+                        FillCommand(0x24, 0x00, 0x00);
+                        _preivousOpCode = 0x24;
                         _stopCode = 0x04;
                         break;
                 }

@@ -149,7 +149,7 @@ namespace ALDEREL.PTZ.Core.IPProtocols
             frmPanasonicAW form = new frmPanasonicAW() { Properties = _properties };
             if (form.ShowDialog() == DialogResult.OK)
             {
-                _properties = form.Properties as PropertyPanasonicAW;
+                _properties = form.Properties;
             }
             string text = SerializationHelper<PropertyPanasonicAW>.SaveToString(_properties);
             // The inner protocol builds the commands, so it gets the same settings.
