@@ -2,8 +2,7 @@ namespace ALDEREL.PTZ.Core
 {
     /// <summary>
     /// Pan/tilt and zoom directions as they travel in the free-move bytes. East, South, West and
-    /// North are 0 to 3 (the menu cursor moves send them as raw bytes), and 0xFF means no
-    /// direction.
+    /// North are 0 to 3, and 0xFF means no direction.
     /// </summary>
     public enum Direction
     {

@@ -159,33 +159,33 @@ namespace ALDEREL.PTZ.Core
                     // Recursion builds the Go packet for this preset first, so the camera moves
                     // there before the store sequence runs.
                     Preset(PresetSubFunction.Go, index);
-                    cmd.Add(new DelayedCommandItem(10, this.data, 3));
+                    cmd.Add(new DelayedCommandItem(10, this.data, ProtocolLength));
 
                     // These FillCommand overloads do not set length; the final length comes from
                     // the serialized buffer.
                     FillCommand(address, 0x01, 0x83);
-                    cmd.Add(new DelayedCommandItem(10, this.data, 3));
+                    cmd.Add(new DelayedCommandItem(10, this.data, ProtocolLength));
 
                     FillCommand(address, 0x04, 0x98);                               //步长
-                    cmd.Add(new DelayedCommandItem(10, this.data, 3));
+                    cmd.Add(new DelayedCommandItem(10, this.data, ProtocolLength));
 
                     FillCommand(address, 0x10, 0xFF);                               //左限位
-                    cmd.Add(new DelayedCommandItem(10, this.data, 3));
+                    cmd.Add(new DelayedCommandItem(10, this.data, ProtocolLength));
 
                     FillCommand(address, 0x20, 0xFF);                               //右限位
-                    cmd.Add(new DelayedCommandItem(10, this.data, 3));
+                    cmd.Add(new DelayedCommandItem(10, this.data, ProtocolLength));
 
                     FillCommand(address, 0x00, 0xD4);                               //自动光圈
-                    cmd.Add(new DelayedCommandItem(10, this.data, 3));
+                    cmd.Add(new DelayedCommandItem(10, this.data, ProtocolLength));
 
                     FillCommand(address, 0x00, 0xD5);                               //自动聚焦
-                    cmd.Add(new DelayedCommandItem(10, this.data, 3));
+                    cmd.Add(new DelayedCommandItem(10, this.data, ProtocolLength));
 
                     // Adding 0x80 to the address byte sets the top bit, so this packet's header
                     // differs from the others in the sequence.
                     FillCommand((byte)(0x80 + address), 0x03, 0x64);                //进入
 
-                    cmd.Add(new DelayedCommandItem(10, this.data, 3));
+                    cmd.Add(new DelayedCommandItem(10, this.data, ProtocolLength));
                     byte[] buf = DelayedCommandSerializer.Serialize(cmd);
                     Array.Copy(buf, this.data, buf.Length);
                     this.length = buf.Length;
@@ -256,7 +256,7 @@ namespace ALDEREL.PTZ.Core
         {
             data[0] = address;
             // Every plain command is three bytes: address, data 1 and data 2.
-            length = 3;
+            length = ProtocolLength;
         }
 
         /// <summary>

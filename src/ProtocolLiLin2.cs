@@ -287,7 +287,7 @@ namespace ALDEREL.PTZ.Core
         {
             data[0] = 0xE0;
             data[1] = this.address;
-            length = 7;
+            length = ProtocolLength;
         }
 
         /// <summary>

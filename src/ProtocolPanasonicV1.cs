@@ -71,7 +71,7 @@ namespace ALDEREL.PTZ.Core
         protected override void Preset(PresetSubFunction subFunc, byte index)
         {
             // Indexes above 64 are ignored.
-            if (index > 64)
+            if (index > MaxPreset)
                 return;
 
             switch (subFunc)
@@ -98,17 +98,17 @@ namespace ALDEREL.PTZ.Core
                    
                     FormatCommands(2);
                     // Go sends index-1 as two hex digits, e.g. index 1 gives "00".
-                    int index0 = index-1;
-                    string index0Hex = string.Format("{0:X2}", index0);
-                    char[] index00 = index0Hex.ToCharArray();
+                    int goindex = index-1;
+                    string indexGoHex = string.Format("{0:X2}", goindex);
+                    char[] indexGo = indexGoHex.ToCharArray();
                     
                     data[4 + 9] = 0x31;
                     data[5 +9] = 0x34;
                     data[6 +9] = 0x30;
                     data[7 +9] = 0x30;
                     data[12 + 9] = 0x32;
-                    data[13 + 9] = (byte)index00[0];
-                    data[14 + 9] = (byte)index00[1];
+                    data[13 + 9] = (byte)indexGo[0];
+                    data[14 + 9] = (byte)indexGo[1];
                     data[15 + 9] = 0x30;
        
                     break;
@@ -311,12 +311,12 @@ namespace ALDEREL.PTZ.Core
         /// </summary>
         private bool FormatCommands(byte number)
         {
-            if (number < 1 || number > 10)
+            if (number < minCmdNo || number > maxCmdNo)
                 return false;
             ProtocolLength = (number*8 +10);
             data = new byte[ProtocolLength];
             length = ProtocolLength;
-            data[0] = 0x02;
+            data[0] = Stx;
             data[1] = 0x41;
             data[2] = 0x44;
             // The address is sent as two decimal ASCII digits, e.g. 5 gives "05".
@@ -339,7 +339,7 @@ namespace ALDEREL.PTZ.Core
             }
 
             // ETX is the last byte.
-            data[ProtocolLength - 1] = 0x03;
+            data[ProtocolLength - 1] = Etx;
             return true;
         }
     }

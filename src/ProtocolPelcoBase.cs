@@ -87,26 +87,26 @@ namespace ALDEREL.PTZ.Core
         }
 
         /// <summary>
-        /// Menu cursor moves are sent as a FreeMove of speed 0x20 on one axis and 0xFF zoom speed.
+        /// Menu cursor moves are sent as a FreeMove of speed 0x20 on one axis and no zoom.
         /// </summary>
         protected void MenuLeft()
         {
-            Prepare(PtzFunction.FreeMove, new byte[] { 2, 0x20, 0x00, 0xFF, 0x00 });
+            Prepare(PtzFunction.FreeMove, new byte[] { (byte)Direction.West, 0x20, 0x00, (byte)Direction.Invalid, 0x00 });
         }
 
         protected void MenuRight()
         {
-            Prepare(PtzFunction.FreeMove, new byte[] { 0, 0x20, 0x00, 0xFF, 0x00 });
+            Prepare(PtzFunction.FreeMove, new byte[] { (byte)Direction.East, 0x20, 0x00, (byte)Direction.Invalid, 0x00 });
         }
 
         protected void MenuUp()
         {
-            Prepare(PtzFunction.FreeMove, new byte[] { 3, 0x00, 0x20, 0xFF, 0x00 });
+            Prepare(PtzFunction.FreeMove, new byte[] { (byte)Direction.North, 0x00, 0x20, (byte)Direction.Invalid, 0x00 });
         }
 
         protected void MenuDown()
         {
-            Prepare(PtzFunction.FreeMove, new byte[] { 1, 0x00, 0x20, 0xFF, 0x00 });
+            Prepare(PtzFunction.FreeMove, new byte[] { (byte)Direction.South, 0x00, 0x20, (byte)Direction.Invalid, 0x00 });
         }
 
        

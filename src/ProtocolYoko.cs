@@ -15,7 +15,7 @@ namespace ALDEREL.PTZ.Core
         /// Opcode of the last pan, tilt or zoom move and the data byte that stops it, used by
         /// StopAction to build the matching stop.
         /// </summary>
-        byte _preivousOpCode;
+        byte _previousOpCode;
         byte _stopCode;
         public ProtocolYoko()
         {
@@ -134,22 +134,22 @@ namespace ALDEREL.PTZ.Core
                     case Direction.East:
                         FillCommand(0x18, 0x00, panSpeed);
                         // The stop uses the axis opcode, 0x13 for pan or 0x14 for tilt.
-                        _preivousOpCode = 0x13;
+                        _previousOpCode = 0x13;
                         _stopCode = 0x00;
                         break;
                     case Direction.South:
                         FillCommand(0x18, 0x03, tiltSpeed);
-                        _preivousOpCode = 0x14;
+                        _previousOpCode = 0x14;
                         _stopCode = 0x00;
                         break;
                     case Direction.West:
                         FillCommand(0x18, 0x01, panSpeed);
-                        _preivousOpCode = 0x13;
+                        _previousOpCode = 0x13;
                         _stopCode = 0x00;
                         break;
                     case Direction.North:
                         FillCommand(0x18, 0x02, tiltSpeed);
-                        _preivousOpCode = 0x14;
+                        _previousOpCode = 0x14;
                         _stopCode = 0x00;
                         break;
                 }
@@ -162,12 +162,12 @@ namespace ALDEREL.PTZ.Core
                     case Direction.ZoomIn:
                         FillCommand(0x24, 0x01, 0x00);
                         // The zoom stop uses opcode 0x24 with data byte 0x04.
-                        _preivousOpCode = 0x24;
+                        _previousOpCode = 0x24;
                         _stopCode = 0x04;
                         break;
                     case Direction.ZoomOut:
                         FillCommand(0x24, 0x00, 0x00);
-                        _preivousOpCode = 0x24;
+                        _previousOpCode = 0x24;
                         _stopCode = 0x04;
                         break;
                 }
@@ -188,13 +188,13 @@ namespace ALDEREL.PTZ.Core
         {          
             // _stopCode and the opcode set by the last move pick which motion stops; before any
             // move both are zero. Focus, iris and preset commands leave them as they are.
-            FillCommand(_preivousOpCode, _stopCode, 0x00);
+            FillCommand(_previousOpCode, _stopCode, 0x00);
         }
 
         private void FillCommand(byte opCode, byte data1, byte data2)
         {
             data[0] = Address;
-            data[1] = 0xF0;
+            data[1] = KeyBoardAddress;
             data[2] = opCode;
             data[3] = data1;
             data[4] = data2;
