@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using Alderel.PTZ.Core.Data.Camera;
-using System.Management;
-using System.ServiceModel.Discovery;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -144,7 +142,7 @@ namespace ALDEREL.PTZ.Core.IPProtocols
         }
 
         /// <summary>
-        /// Get Canon PTZ capability value ranage and speed range
+        /// Get Canon PTZ capability value range and speed range
         /// </summary>
         protected override string Initialize()
         {
@@ -194,7 +192,7 @@ namespace ALDEREL.PTZ.Core.IPProtocols
         /// </summary>
         private void ParsePtzRanges()
         {
-            var result = HttpHelper.SendGet(RequestPrefix + "-wvhttp-01-/info.cgi", _auth, _user, _pwd);
+            var result = HttpHelper.SendGet(RequestPrefix + CgiPrefix + "info.cgi", _auth, _user, _pwd);
             var parameters = result.Split("\r\n".ToCharArray());
             foreach (var para in parameters)
             {
@@ -226,7 +224,7 @@ namespace ALDEREL.PTZ.Core.IPProtocols
         /// </summary>
         private int[] CurrentPosition()
         {
-            var result = HttpHelper.SendGet(RequestPrefix + "-wvhttp-01-/info.cgi", _auth, _user, _pwd);
+            var result = HttpHelper.SendGet(RequestPrefix + CgiPrefix + "info.cgi", _auth, _user, _pwd);
             var parameters = result.Split("\r\n".ToCharArray());
             var positions = new int[3];
             foreach (var para in parameters)
@@ -249,39 +247,39 @@ namespace ALDEREL.PTZ.Core.IPProtocols
         protected override string FreeMove(byte[] coordinates)
         {
             FreeMoveItem item = new FreeMoveItem(coordinates);
-            string panStop = null, tiltStop = null, zoomStop = null;
+            string panDirection = null, tiltDirection = null, zoomDirection = null;
 
             int panTiltSpeedX = 0, panTiltSpeedY = 0, zoomSpeed = 0;
 
             switch (item.PanTiltWay)
             {
                 case Direction.East:
-                    panStop = "right";
+                    panDirection = "right";
                     break;
                 case Direction.West:
-                    panStop = "left";
+                    panDirection = "left";
                     break;
                 case Direction.North:
-                    tiltStop = "up";
+                    tiltDirection = "up";
                     break;
                 case Direction.South:
-                    tiltStop = "down";
+                    tiltDirection = "down";
                     break;
                 case Direction.NorthEast:
-                    panStop = "right";
-                    tiltStop = "up";
+                    panDirection = "right";
+                    tiltDirection = "up";
                     break;
                 case Direction.NorthWest:
-                    panStop = "left";
-                    tiltStop = "up";
+                    panDirection = "left";
+                    tiltDirection = "up";
                     break;
                 case Direction.SouthEast:
-                    panStop = "right";
-                    tiltStop = "down";
+                    panDirection = "right";
+                    tiltDirection = "down";
                     break;
                 case Direction.SouthWest:
-                    panStop = "left";
-                    tiltStop = "down";
+                    panDirection = "left";
+                    tiltDirection = "down";
                     break;
                 default:
                     break;
@@ -291,50 +289,50 @@ namespace ALDEREL.PTZ.Core.IPProtocols
             // 0..1000, a speed of 16 sends 250. A zero speed sends "stop" for that axis whatever
             // the direction.
             if (item.PanSpeed > 0)
-                panTiltSpeedX = ScaleRange(item.PanSpeed, 0, 64, _speeds[0], _speeds[1]);
+                panTiltSpeedX = ScaleRange(item.PanSpeed, 0, MaxSourceValue, _speeds[PanIndex], _speeds[PanIndex + 1]);
             else
-                panStop = "stop";
+                panDirection = "stop";
 
             if (item.TiltSpeed > 0)
-                panTiltSpeedY = ScaleRange(item.TiltSpeed, 0, 64, _speeds[2], _speeds[3]);
+                panTiltSpeedY = ScaleRange(item.TiltSpeed, 0, MaxSourceValue, _speeds[TiltIndex], _speeds[TiltIndex + 1]);
             else
-                tiltStop = "stop";
+                tiltDirection = "stop";
 
             switch (item.ZoomWay)
             {
                 case Direction.ZoomIn:
-                    zoomStop = "tele";
+                    zoomDirection = "tele";
                     break;
                 case Direction.ZoomOut:
-                    zoomStop = "wide";
+                    zoomDirection = "wide";
                     break;
                 default:
                     break;
             }
 
             if (item.ZoomSpeed > 0)
-                zoomSpeed = ScaleRange(item.ZoomSpeed, 0, 64, _speeds[4], _speeds[5]);
+                zoomSpeed = ScaleRange(item.ZoomSpeed, 0, MaxSourceValue, _speeds[ZoomIndex], _speeds[ZoomIndex + 1]);
             else
-                zoomStop = "stop";
+                zoomDirection = "stop";
 
             // Axes left null are omitted, for instance a nonzero pan speed with a purely north or
             // south direction. If all are null, the query string is empty.
             var paramList = new List<string>();
-            if (!string.IsNullOrEmpty(panStop)) paramList.Add(string.Format("pan={0}&pan.speed={1}", panStop, panTiltSpeedX));
-            if (!string.IsNullOrEmpty(tiltStop)) paramList.Add(string.Format("tilt={0}&tilt.speed={1}", tiltStop, panTiltSpeedY));
-            if (!string.IsNullOrEmpty(zoomStop)) paramList.Add(string.Format("zoom={0}&zoom.speed={1}", zoomStop, zoomSpeed));
+            if (!string.IsNullOrEmpty(panDirection)) paramList.Add(string.Format("pan={0}&pan.speed={1}", panDirection, panTiltSpeedX));
+            if (!string.IsNullOrEmpty(tiltDirection)) paramList.Add(string.Format("tilt={0}&tilt.speed={1}", tiltDirection, panTiltSpeedY));
+            if (!string.IsNullOrEmpty(zoomDirection)) paramList.Add(string.Format("zoom={0}&zoom.speed={1}", zoomDirection, zoomSpeed));
 
-            return "-wvhttp-01-/control.cgi?" + string.Join("&", paramList);
+            return CgiPrefix + ControlCgi + "?" + string.Join("&", paramList);
         }
 
         protected override string StopAction()
         {
-            return "-wvhttp-01-/control.cgi?pan=stop&tilt=stop&zoom=stop";
+            return CgiPrefix + ControlCgi + "?pan=stop&tilt=stop&zoom=stop";
         }
 
         /// <summary>
         /// Requires Initialize to have loaded _config. Open and Close step the stored value by one
-        /// within [_ranges[6], _ranges[7]]. At a limit, and for Auto, Manual and Stop, the result
+        /// within the iris range in _ranges. At a limit, and for Auto, Manual and Stop, the result
         /// is empty, so Send issues nothing.
         /// </summary>
         protected override string Iris(IrisSubFunction subFunc)
@@ -348,7 +346,7 @@ namespace ALDEREL.PTZ.Core.IPProtocols
                 case IrisSubFunction.Manual:
                     break;
                 case IrisSubFunction.Open:
-                    if (value < _ranges[7])
+                    if (value < _ranges[IrisIndex + 1])
                     {
                         value++;
                         // The new value is kept only in memory here. It reaches the file when a
@@ -358,7 +356,7 @@ namespace ALDEREL.PTZ.Core.IPProtocols
                     }
                     break;
                 case IrisSubFunction.Close:
-                    if (value > _ranges[6])
+                    if (value > _ranges[IrisIndex])
                     {
                         value--;
                         _config.Iris = value;
@@ -393,7 +391,7 @@ namespace ALDEREL.PTZ.Core.IPProtocols
                     value = "stop";
                     break;
             }
-            return "-wvhttp-01-/control.cgi?focus=" + value;
+            return CgiPrefix + ControlCgi + "?focus=" + value;
         }
 
         /// <summary>

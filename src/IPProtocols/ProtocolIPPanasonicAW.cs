@@ -89,7 +89,7 @@ namespace ALDEREL.PTZ.Core.IPProtocols
         private void CamData()
         {
             string url = "live/camdata.html";
-            string result = HttpHelper.SendGet(RequestPrefix + url, _auth, _user, _pwd);
+            HttpHelper.SendGet(RequestPrefix + url, _auth, _user, _pwd);
         }
         #endregion
 

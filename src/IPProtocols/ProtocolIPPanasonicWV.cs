@@ -76,7 +76,7 @@ namespace ALDEREL.PTZ.Core.IPProtocols
                 if (item.StartsWith("video_server.cam_ctrl.preset.supported"))
                 {
                     string[] values = item.Split("=".ToCharArray());
-                    _hasPreset = values[1].Trim().ToLower() == "yes" ? true : false;
+                    _hasPreset = values[1].Trim().ToLower() == "yes";
                 }
             }
             return result;
@@ -84,7 +84,7 @@ namespace ALDEREL.PTZ.Core.IPProtocols
 
         protected override string Initialize()
         {
-            var response = TestCommand();
+            TestCommand();
             return string.Empty;
         }
         #endregion
@@ -95,30 +95,30 @@ namespace ALDEREL.PTZ.Core.IPProtocols
             var item = new FreeMoveItem(coordinates);
             int directionPan = 1;
             int directionTilt = 1;
-            int zoomPan = 0;
-            int zoomTilt = 0;
-            int zoomZoom = 0;
+            int panSpeed = 0;
+            int tiltSpeed = 0;
+            int zoomSpeed = 0;
             // A zero speed forces that axis to 0 whatever the direction.
-            if (item.PanSpeed > 0) zoomPan = ScaleRange(item.PanSpeed, 0, 64, 0, 5); else zoomPan = 0;
-            if (item.TiltSpeed > 0) zoomTilt = ScaleRange(item.TiltSpeed, 0, 64, 0, 4); else zoomTilt = 0;
+            if (item.PanSpeed > 0) panSpeed = ScaleRange(item.PanSpeed, 0, MaxSourceValue, 0, MaxPan); else panSpeed = 0;
+            if (item.TiltSpeed > 0) tiltSpeed = ScaleRange(item.TiltSpeed, 0, MaxSourceValue, 0, MaxTilt); else tiltSpeed = 0;
 
             // The direction only sets signs. Pure east/west zeroes tilt and pure north/south
             // zeroes pan, so a single-axis move never drifts on the other axis.
             switch (item.PanTiltWay)
             {
                 case Direction.East:
-                    zoomTilt = 0;
+                    tiltSpeed = 0;
                     break;
                 case Direction.West:
-                    zoomTilt = 0;
+                    tiltSpeed = 0;
                     directionPan = -1;
                     break;
                 case Direction.North:
-                    zoomPan = 0;
+                    panSpeed = 0;
                     directionTilt = -1;
                     break;
                 case Direction.South:
-                    zoomPan = 0;
+                    panSpeed = 0;
                     break;
                 case Direction.NorthEast:
                     directionTilt = -1;
@@ -137,16 +137,16 @@ namespace ALDEREL.PTZ.Core.IPProtocols
             switch (item.ZoomWay)
             {
                 case Direction.ZoomIn:
-                    zoomZoom = 3;
+                    zoomSpeed = 3;
                     break;
                 case Direction.ZoomOut:
-                    zoomZoom = -3;
+                    zoomSpeed = -3;
                     break;
             }
 
             // With no zoom direction, zoom=0 stops the zoom, as in StopAction.
-            string zoomData = string.Format("{0}/{1}?zoom={2}", CgiPrefix, CamCtrl, zoomZoom);
-            string ptData = string.Format("{0}/{1}?pan={2}&tilt={3}", CgiPrefix, CamCtrl, directionPan * zoomPan, directionTilt * zoomTilt);
+            string zoomData = string.Format("{0}/{1}?zoom={2}", CgiPrefix, CamCtrl, zoomSpeed);
+            string ptData = string.Format("{0}/{1}?pan={2}&tilt={3}", CgiPrefix, CamCtrl, directionPan * panSpeed, directionTilt * tiltSpeed);
 
             // Pan/tilt and zoom go out as two requests separated by '|'.
             return string.Join("|", new string[] { ptData, zoomData });

@@ -63,7 +63,7 @@ namespace ALDEREL.PTZ.Core.IPProtocols
         private void Info()
         {
             string url = "cgi-bin/param.cgi?get_device_conf";
-            string result = HttpHelper.SendGet(RequestPrefix + url, _auth, _user, _pwd);
+            HttpHelper.SendGet(RequestPrefix + url, _auth, _user, _pwd);
         }
         #endregion
 
@@ -101,8 +101,8 @@ namespace ALDEREL.PTZ.Core.IPProtocols
                     break;
             }
             // The input speed range 0..0x40 is scaled so that the lowest result is 1, never 0.
-            int panSpeed = ScaleRange(item.PanSpeed, 0x00, 0x40, 1, PanMax);
-            int tiltSpeed = ScaleRange(item.TiltSpeed, 0x00, 0x40, 1, TiltMax);
+            int panSpeed = ScaleRange(item.PanSpeed, 0x00, MaxSourceValue, PanMin, PanMax);
+            int tiltSpeed = ScaleRange(item.TiltSpeed, 0x00, MaxSourceValue, TiltMin, TiltMax);
 
             string zoom = "zoomstop";
             switch (item.ZoomWay)
@@ -114,17 +114,17 @@ namespace ALDEREL.PTZ.Core.IPProtocols
                     zoom = "zoomout";
                     break;
             }
-            int zoomSpeed = ScaleRange(item.ZoomSpeed, 0x00, 0x40, ZoomMin, ZoomMax);
+            int zoomSpeed = ScaleRange(item.ZoomSpeed, 0x00, MaxSourceValue, ZoomMin, ZoomMax);
             List<string> list = new List<string>();
             // A stop command carries no speed arguments. A move carries pan and then tilt speed.
             if (panTilt != "ptzstop")
                 list.Add(string.Format("{0}?ptzcmd&{1}&{2}&{3}", PtzCgi, panTilt, panSpeed, tiltSpeed));
             else
-                list.Add("cgi-bin/ptzctrl.cgi/?ptzcmd&" + panTilt);
+                list.Add(PtzCgi + "?ptzcmd&" + panTilt);
             if (zoom != "zoomstop")
                 list.Add(string.Format("{0}?ptzcmd&{1}&{2}", PtzCgi, zoom, zoomSpeed));
             else
-                list.Add("cgi-bin/ptzctrl.cgi/?ptzcmd&" + zoom);
+                list.Add(PtzCgi + "?ptzcmd&" + zoom);
             // The result always holds two commands, pan/tilt first and then zoom, joined by '|'.
             return string.Join("|", list);
         }
@@ -133,7 +133,7 @@ namespace ALDEREL.PTZ.Core.IPProtocols
         #region StopAction
         protected override string StopAction()
         {
-            return string.Join("|", new string[] { "cgi-bin/ptzctrl.cgi/?ptzcmd&ptzstop", "cgi-bin/ptzctrl.cgi/?ptzcmd&zoomstop" });
+            return string.Join("|", new string[] { PtzCgi + "?ptzcmd&ptzstop", PtzCgi + "?ptzcmd&zoomstop" });
         }
         #endregion
 
@@ -160,7 +160,7 @@ namespace ALDEREL.PTZ.Core.IPProtocols
             // Focus moves at a fixed speed of 4. Auto and Manual produce an empty string, so no
             // request is made.
             if (!string.IsNullOrEmpty(command))
-                return "cgi-bin/ptzctrl.cgi/?ptzcmd&" + command + "&4";
+                return PtzCgi + "?ptzcmd&" + command + "&4";
             else
                 return string.Empty;
         }

@@ -108,8 +108,8 @@ namespace ALDEREL.PTZ.Core.IPProtocols
                     break;
             }
             // Pan and tilt speeds are scaled from 0..0x40 to 0..100 and then signed by direction.
-            pan = directionPan * ScaleRange(item.PanSpeed, 0x00, 0x40, 00, 100);
-            tilt = directionTilt * ScaleRange(item.TiltSpeed, 0x00, 0x40, 00, 100);
+            pan = directionPan * ScaleRange(item.PanSpeed, 0x00, MaxSourceValue, 0, 100);
+            tilt = directionTilt * ScaleRange(item.TiltSpeed, 0x00, MaxSourceValue, 0, 100);
             switch (item.ZoomWay)
             {
                 case Direction.ZoomIn:
