@@ -121,8 +121,6 @@ namespace ALDEREL.PTZ.Core
                 out propertyRegDataType, propertyBuffer, propertyBufferSize, out requiredSize))
             {
                 Marshal.FreeHGlobal(propertyBuffer);
-                int lastError = Marshal.GetLastWin32Error();
-
                 return defaultValue;
             }
             // The value is read only up to its first null character.

@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using System.Web;
 
 namespace ALDEREL.PTZ.Core
 {
@@ -186,7 +185,7 @@ namespace ALDEREL.PTZ.Core
             data[9] = ETX;
             // The checksum spans bytes 1 to 8 (to is exclusive), excluding STX and ETX, and is
             // inverted: a sum of 0x10 gives 0xEF.
-            data[10] = PtzHelper.SamsungTSum(data,01,9,0xff);            
+            data[10] = PtzHelper.SamsungTSum(data,1,9,0xff);            
         }
     }
 }
