@@ -10,7 +10,7 @@ namespace ALDEREL.PTZ.Core
     [DisplayName("ERNA")]
     class ProtocolERNA : ProtocolBase
     {
-        #region C & D
+        #region Constants
         /// <summary>
         /// 协议长度(固定长度).
         /// </summary>
@@ -23,7 +23,7 @@ namespace ALDEREL.PTZ.Core
         private const byte STX = 0x02;
         #endregion
 
-        #region E
+        #region Construction
         public ProtocolERNA()
         {
             Capabilities[PtzCapability.AutoIris] = true;
@@ -40,7 +40,7 @@ namespace ALDEREL.PTZ.Core
         }
         #endregion
 
-        #region P
+        #region FreeMove
         protected override void FreeMove(byte[] coordinates)
         {
             FreeMoveItem item = new FreeMoveItem(coordinates);
@@ -83,14 +83,14 @@ namespace ALDEREL.PTZ.Core
         }
         #endregion
 
-        #region S
+        #region StopAction
         protected override void StopAction()
         {
             Fill6BytesPacket(0x01, 0x00, 0x00);
         }
         #endregion
 
-        #region F
+        #region Focus
         protected override void Focus(FocusSubFunction subFunc)
         {
             switch (subFunc)
@@ -111,7 +111,7 @@ namespace ALDEREL.PTZ.Core
         }
         #endregion
 
-        #region I
+        #region Iris
         protected override void Iris(IrisSubFunction subFunc)
         {
             switch (subFunc)
@@ -136,7 +136,7 @@ namespace ALDEREL.PTZ.Core
         }
         #endregion
 
-        #region P
+        #region Preset
         protected override void Preset(PresetSubFunction subFunc, byte index)
         {
             switch (subFunc)
@@ -165,7 +165,7 @@ namespace ALDEREL.PTZ.Core
         }
         #endregion
 
-        #region A
+        #region AUX
         protected override void AUX(AuxSubFunction subFunc, int index)
         {
             // The base class runs first so that it can reject the call before a packet is built.
@@ -183,7 +183,7 @@ namespace ALDEREL.PTZ.Core
         }
         #endregion
 
-        #region F
+        #region Private methods
         /// <summary>
         /// 创建6字节的命令数据包.
         /// </summary>

@@ -8,7 +8,7 @@ namespace ALDEREL.PTZ.Core
     [DisplayName("Hitachi")]
     class ProtocolHitachi : ProtocolBase
     {
-        #region C & D
+        #region Constants
         /// <summary>
         /// 协议长度(固定长度).
         /// </summary>
@@ -40,7 +40,7 @@ namespace ALDEREL.PTZ.Core
         private const int MaxZoomSpeed = 0x08;
         #endregion
 
-        #region E
+        #region Construction
         public ProtocolHitachi()
         {
             this.capabilities[PtzCapability.Iris] = false;
@@ -56,7 +56,7 @@ namespace ALDEREL.PTZ.Core
         }
         #endregion
 
-        #region F
+        #region Focus
         protected override void Focus(FocusSubFunction subFunc)
         {
             this.length = ProtocolLength;
@@ -91,7 +91,7 @@ namespace ALDEREL.PTZ.Core
         }
         #endregion
 
-        #region P
+        #region FreeMove
         protected override void FreeMove(byte[] coordinates)
         {
             this.length = ProtocolLength;
@@ -159,7 +159,7 @@ namespace ALDEREL.PTZ.Core
         }
         #endregion
 
-        #region S
+        #region StopAction
         protected override void StopAction()
         {
             // Stopping is a FreeMove with no direction and zero speeds.
@@ -167,7 +167,7 @@ namespace ALDEREL.PTZ.Core
         }
         #endregion
 
-        #region P
+        #region Preset
         protected override void Preset(PresetSubFunction subFunc, byte index)
         {
             this.length = ProtocolLength;

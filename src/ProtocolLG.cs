@@ -9,7 +9,7 @@ namespace ALDEREL.PTZ.Core
     [DisplayName("LG-MULTIX")]
     class ProtocolLG : ProtocolBase
     {
-        #region C & D
+        #region Constants
         /// <summary>
         /// 协议长度(固定长度).
         /// </summary>
@@ -30,7 +30,7 @@ namespace ALDEREL.PTZ.Core
         private const string unsupportedInfo = "LG-MULTIX protocol doesn't support this operation. ";
         #endregion
 
-        #region E
+        #region Construction
         public ProtocolLG()
         {
             this.Capabilities[PtzCapability.ClearPreset] = true;
@@ -39,7 +39,7 @@ namespace ALDEREL.PTZ.Core
         }
         #endregion
 
-        #region S
+        #region StopAction
         protected override void StopAction()
         {
             FillCommand();
@@ -51,7 +51,7 @@ namespace ALDEREL.PTZ.Core
         }
         #endregion
 
-        #region P
+        #region Preset
         protected override void Preset(PresetSubFunction subFunc, byte index)
         {
             FillCommand();
@@ -78,7 +78,7 @@ namespace ALDEREL.PTZ.Core
         }
         #endregion
 
-        #region F
+        #region Focus
         protected override void Focus(FocusSubFunction subFunc)
         {
             FillCommand();
@@ -105,7 +105,7 @@ namespace ALDEREL.PTZ.Core
         }
         #endregion
 
-        #region I
+        #region Iris
         protected override void Iris(IrisSubFunction subFunc)
         {
             FillCommand();
@@ -130,7 +130,7 @@ namespace ALDEREL.PTZ.Core
         }
         #endregion
 
-        #region P
+        #region FreeMove
         protected override void FreeMove(byte[] coordinates)
         {
             FreeMoveItem item = new FreeMoveItem(coordinates);
@@ -150,7 +150,7 @@ namespace ALDEREL.PTZ.Core
         }
         #endregion
 
-        #region F
+        #region Private methods
         private byte FindZoom(Direction direction)
         {
             byte dir = 0x00;

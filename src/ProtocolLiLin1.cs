@@ -7,7 +7,7 @@ namespace ALDEREL.PTZ.Core
     [DisplayName("Merit LiLin 1")]
     class ProtocolLiLin1 : ProtocolBase
     {
-        #region C & D
+        #region Constants
         /// <summary>
         /// 协议长度(固定长度).
         /// </summary>
@@ -25,7 +25,7 @@ namespace ALDEREL.PTZ.Core
         private const string unsupportedInfo = "LiLin1 protocol doesn't support this operation.";
         #endregion
 
-        #region E
+        #region Construction
         public ProtocolLiLin1()
         {
             this.Capabilities[PtzCapability.ClearPreset] = false;
@@ -37,7 +37,7 @@ namespace ALDEREL.PTZ.Core
         }
         #endregion
 
-        #region S
+        #region StopAction
         protected override void StopAction()
         {
             FillCommand();
@@ -46,7 +46,7 @@ namespace ALDEREL.PTZ.Core
         }
         #endregion
 
-        #region M
+        #region Menu
         protected override void Menu(MenuSubFunction subFunc)
         {
             switch (subFunc)
@@ -73,7 +73,7 @@ namespace ALDEREL.PTZ.Core
         }
         #endregion
 
-        #region P
+        #region FreeMove
         protected override void FreeMove(byte[] coordinates)
         {
             FreeMoveItem item = new FreeMoveItem(coordinates);
@@ -90,7 +90,7 @@ namespace ALDEREL.PTZ.Core
         }
         #endregion
 
-        #region F
+        #region Focus
         protected override void Focus(FocusSubFunction subFunc)
         {
             FillCommand();
@@ -119,7 +119,7 @@ namespace ALDEREL.PTZ.Core
         }
         #endregion
 
-        #region I
+        #region Iris
         protected override void Iris(IrisSubFunction subFunc)
         {
             FillCommand();
@@ -148,7 +148,7 @@ namespace ALDEREL.PTZ.Core
         }
         #endregion
 
-        #region P
+        #region Preset
         protected override void Preset(PresetSubFunction subFunc, byte index)
         {
             
@@ -207,7 +207,7 @@ namespace ALDEREL.PTZ.Core
         }
         #endregion
 
-        #region F
+        #region Private methods
         private byte FindDirection(Direction direction)
         {
             byte dir = 0x00;

@@ -9,7 +9,7 @@ namespace ALDEREL.PTZ.Core
     [DisplayName("Merit LiLin 2")]
     class ProtocolLiLin2 : ProtocolBase
     {
-        #region C & D
+        #region Constants
         /// <summary>
         /// 协议长度(固定长度).
         /// </summary>
@@ -27,7 +27,7 @@ namespace ALDEREL.PTZ.Core
         private const string unsupportedInfo = "LiLin2 protocol doesn't support this operation. ";
         #endregion
 
-        #region E
+        #region Construction
         public ProtocolLiLin2()
         {
             this.Capabilities[PtzCapability.Aux] = true;
@@ -42,7 +42,7 @@ namespace ALDEREL.PTZ.Core
         }
         #endregion
 
-        #region A
+        #region AUX
         protected override void AUX(AuxSubFunction subFunc, int index)
         {
             base.AUX(subFunc, index);//发送之前调用基类的方法
@@ -68,7 +68,7 @@ namespace ALDEREL.PTZ.Core
         }
         #endregion
 
-        #region S
+        #region StopAction
         protected override void StopAction()
         {
             FillCommand();
@@ -80,7 +80,7 @@ namespace ALDEREL.PTZ.Core
         }
         #endregion
 
-        #region M
+        #region Menu
         protected override void Menu(MenuSubFunction subFunc)
         {
             switch (subFunc)
@@ -113,7 +113,7 @@ namespace ALDEREL.PTZ.Core
         }
         #endregion
 
-        #region P
+        #region FreeMove
         protected override void FreeMove(byte[] coordinates)
         {
 
@@ -134,7 +134,7 @@ namespace ALDEREL.PTZ.Core
         }
         #endregion
 
-        #region I
+        #region Iris
         protected override void Iris(IrisSubFunction subFunc)
         {
             switch (subFunc)
@@ -173,7 +173,7 @@ namespace ALDEREL.PTZ.Core
         }
         #endregion
 
-        #region F
+        #region Focus
         protected override void Focus(FocusSubFunction subFunc)
         {
             switch (subFunc)
@@ -212,7 +212,7 @@ namespace ALDEREL.PTZ.Core
         }
         #endregion
 
-        #region P
+        #region Preset
         protected override void Preset(PresetSubFunction subFunc, byte index)
         {
             FillCommand();
@@ -241,7 +241,7 @@ namespace ALDEREL.PTZ.Core
         }
         #endregion
 
-        #region F
+        #region Private methods
         private byte FindDirection(Direction direction)
         {
             byte dir = 0x00;
