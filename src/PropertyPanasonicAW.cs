@@ -1,7 +1,7 @@
 namespace ALDEREL.PTZ.Core
 {
     /// <summary>
-    /// 松下摄像机云台特殊属性
+    /// Special pan-tilt settings of Panasonic cameras.
     /// </summary>
     public class PropertyPanasonicAW
     { 

@@ -5,14 +5,14 @@ using System.ComponentModel;
 namespace ALDEREL.PTZ.Core
 {
     /// <summary>
-    /// ERNA 协议实现.
+    /// ERNA protocol implementation.
     /// </summary>
     [DisplayName("ERNA")]
     class ProtocolERNA : ProtocolBase
     {
         #region Constants
         /// <summary>
-        /// 协议长度(固定长度).
+        /// Protocol length (fixed length).
         /// </summary>
         private const int ProtocolLength = 6;
 
@@ -35,8 +35,8 @@ namespace ALDEREL.PTZ.Core
             this.data = new byte[60];
             // The constructor turns repeating on, but every call to Fill6BytesPacket or
             // Fill5BytesPacket sets it back to false.
-            this.repeatable = true;//持续发送，防止心跳
-            this.rate = 500;       //设置心跳发送间隔
+            this.repeatable = true;//send continuously, as a heartbeat
+            this.rate = 500;       //heartbeat send interval
         }
         #endregion
 
@@ -185,11 +185,11 @@ namespace ALDEREL.PTZ.Core
 
         #region Private methods
         /// <summary>
-        /// 创建6字节的命令数据包.
+        /// Builds a 6-byte command packet.
         /// </summary>
-        /// <param name="cmd"> 命令字节. </param>
-        /// <param name="data1"> 第一个数据字节. </param>
-        /// <param name="data2"> 第二个数据字节. </param>
+        /// <param name="cmd"> Command byte. </param>
+        /// <param name="data1"> First data byte. </param>
+        /// <param name="data2"> Second data byte. </param>
         private void Fill6BytesPacket(byte cmd, byte data1, byte data2)
         {
             this.data[0] = STX;
@@ -204,10 +204,10 @@ namespace ALDEREL.PTZ.Core
         }
 
         /// <summary>
-        /// 创建5字节的命令数据包.
+        /// Builds a 5-byte command packet.
         /// </summary>
-        /// <param name="cmd"> 命令字节. </param>
-        /// <param name="data1"> 第一个数据字节. </param>
+        /// <param name="cmd"> Command byte. </param>
+        /// <param name="data1"> First data byte. </param>
         private void Fill5BytesPacket(byte cmd, byte data1)
         {
             this.data[0] = STX;

@@ -3,14 +3,14 @@ using System.ComponentModel;
 namespace ALDEREL.PTZ.Core
 {
     /// <summary>
-    /// Hitachi协议.
+    /// Hitachi protocol.
     /// </summary>
     [DisplayName("Hitachi")]
     class ProtocolHitachi : ProtocolBase
     {
         #region Constants
         /// <summary>
-        /// 协议长度(固定长度).
+        /// Protocol length (fixed length).
         /// </summary>
         private const int ProtocolLength = 11;
 
@@ -22,20 +22,20 @@ namespace ALDEREL.PTZ.Core
         private const byte ETX = 0xAF;
 
         /// <summary>
-        /// 最小的P/T速度.
+        /// Minimum P/T speed.
         /// </summary>
         private const int MinPanTiltSpeed = 0x00;
         /// <summary>
-        /// 最大的P/T速度.
+        /// Maximum P/T speed.
         /// </summary>
         private const int MaxPanTiltSpeed = 0x11;
 
         /// <summary>
-        /// 最小的ZOOM速度.
+        /// Minimum ZOOM speed.
         /// </summary>
         private const int MinZoomSpeed = 0x00;
         /// <summary>
-        /// 最大的ZOOM速度.
+        /// Maximum ZOOM speed.
         /// </summary>
         private const int MaxZoomSpeed = 0x08;
         #endregion
@@ -146,7 +146,7 @@ namespace ALDEREL.PTZ.Core
             // A zoom speed of 0xFF marks variable speed and is sent as the fixed value 0x04.
             if (speed == 0xFF)
             {
-                //可变speed
+                //variable speed
                 data[7] = 0x04;
             }
             else

@@ -4,14 +4,14 @@ using System.ComponentModel;
 namespace ALDEREL.PTZ.Core
 {
     /// <summary>
-    /// LG协议实现.
+    /// LG protocol implementation.
     /// </summary>
     [DisplayName("LG-MULTIX")]
     class ProtocolLG : ProtocolBase
     {
         #region Constants
         /// <summary>
-        /// 协议长度(固定长度).
+        /// Protocol length (fixed length).
         /// </summary>
         private const int ProtocolLength = 8;
 

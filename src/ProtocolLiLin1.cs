@@ -9,7 +9,7 @@ namespace ALDEREL.PTZ.Core
     {
         #region Constants
         /// <summary>
-        /// 协议长度(固定长度).
+        /// Protocol length (fixed length).
         /// </summary>
         private const int ProtocolLength = 3;
         private const int DefaultZoomSpeed = 8;
@@ -52,13 +52,13 @@ namespace ALDEREL.PTZ.Core
             switch (subFunc)
             {
                 case MenuSubFunction.Open:
-                    //呼出菜单
+                    //open the menu
                     FillCommand();
                     this.data[1] = 0x00;
                     this.data[2] = 0x06;
                     break;
                 case MenuSubFunction.Close:
-                    //退出菜单
+                    //leave the menu
                     FillCommand();
                     this.data[1] = 0x00;
                     this.data[2] = 0x03;
@@ -81,7 +81,7 @@ namespace ALDEREL.PTZ.Core
             FillCommand();
 
             this.data[1] = (byte)(FindDirection(item.PanTiltWay) | FindDirection(item.ZoomWay));
-            //平移,上仰速度,LiLinV1仅有8级速度(Min:0x00,Max:0x07)
+            //pan and tilt speed; LiLinV1 has only 8 speed levels (Min:0x00, Max:0x07)
             byte panSpeed = (byte)(coordinates[1] * 7 / 63);
             byte tiltSpeed = (byte)(coordinates[2] * 7 / 63);
             // Bit 7 marks a speed byte; the tilt level goes in bits 3-5 and the pan level in bits
@@ -166,24 +166,24 @@ namespace ALDEREL.PTZ.Core
                     FillCommand(address, 0x01, 0x83);
                     cmd.Add(new DelayedCommandItem(10, this.data, ProtocolLength));
 
-                    FillCommand(address, 0x04, 0x98);                               //步长
+                    FillCommand(address, 0x04, 0x98);                               //step size
                     cmd.Add(new DelayedCommandItem(10, this.data, ProtocolLength));
 
-                    FillCommand(address, 0x10, 0xFF);                               //左限位
+                    FillCommand(address, 0x10, 0xFF);                               //left limit
                     cmd.Add(new DelayedCommandItem(10, this.data, ProtocolLength));
 
-                    FillCommand(address, 0x20, 0xFF);                               //右限位
+                    FillCommand(address, 0x20, 0xFF);                               //right limit
                     cmd.Add(new DelayedCommandItem(10, this.data, ProtocolLength));
 
-                    FillCommand(address, 0x00, 0xD4);                               //自动光圈
+                    FillCommand(address, 0x00, 0xD4);                               //auto iris
                     cmd.Add(new DelayedCommandItem(10, this.data, ProtocolLength));
 
-                    FillCommand(address, 0x00, 0xD5);                               //自动聚焦
+                    FillCommand(address, 0x00, 0xD5);                               //auto focus
                     cmd.Add(new DelayedCommandItem(10, this.data, ProtocolLength));
 
                     // Adding 0x80 to the address byte sets the top bit, so this packet's header
                     // differs from the others in the sequence.
-                    FillCommand((byte)(0x80 + address), 0x03, 0x64);                //进入
+                    FillCommand((byte)(0x80 + address), 0x03, 0x64);                //enter
 
                     cmd.Add(new DelayedCommandItem(10, this.data, ProtocolLength));
                     byte[] buf = DelayedCommandSerializer.Serialize(cmd);
@@ -199,7 +199,7 @@ namespace ALDEREL.PTZ.Core
                     this.data[2] = 0x00;
                     break;
                 case PresetSubFunction.Clear:
-                    //LiLinV1不支持Clear
+                    //LiLinV1 does not support Clear
                     throw new UnsupportedException(unsupportedInfo);
             }
 
@@ -260,11 +260,11 @@ namespace ALDEREL.PTZ.Core
         }
 
         /// <summary>
-        /// 填充指定的命令.
+        /// Fills the given command.
         /// </summary>
-        /// <param name="address">拨码地址</param>
-        /// <param name="d1">第一位</param>
-        /// <param name="d2">第二位</param>
+        /// <param name="address">DIP switch address</param>
+        /// <param name="d1">first byte</param>
+        /// <param name="d2">second byte</param>
         private void FillCommand(byte address, byte d1, byte d2)
         {
             data[0] = address;

@@ -4,14 +4,14 @@ using System.ComponentModel;
 namespace ALDEREL.PTZ.Core
 {
     /// <summary>
-    /// LiLin V2 协议实现.
+    /// LiLin V2 protocol implementation.
     /// </summary>
     [DisplayName("Merit LiLin 2")]
     class ProtocolLiLin2 : ProtocolBase
     {
         #region Constants
         /// <summary>
-        /// 协议长度(固定长度).
+        /// Protocol length (fixed length).
         /// </summary>
         private const int ProtocolLength = 7;
         private const int DefaultZoomSpeed = 8;
@@ -45,7 +45,7 @@ namespace ALDEREL.PTZ.Core
         #region AUX
         protected override void AUX(AuxSubFunction subFunc, int index)
         {
-            base.AUX(subFunc, index);//发送之前调用基类的方法
+            base.AUX(subFunc, index);//call the base class method before sending
             // The caller's index starts at 0, but the camera counts AUX outputs from 1.
             index++;
             FillCommand();
@@ -86,7 +86,7 @@ namespace ALDEREL.PTZ.Core
             switch (subFunc)
             {
                 case MenuSubFunction.Open:
-                    //呼出菜单      
+                    //open the menu      
                     FillCommand();
                     this.data[2] = 0x00;
                     this.data[3] = 0x1A;
@@ -95,7 +95,7 @@ namespace ALDEREL.PTZ.Core
                     SetCheckNum();
                     break;
                 case MenuSubFunction.Close:
-                    //退出菜单
+                    //leave the menu
                     FillCommand();
                     this.data[2] = 0x00;
                     this.data[3] = 0x1B;
@@ -126,9 +126,9 @@ namespace ALDEREL.PTZ.Core
                 data[3] = (byte)(FindDirection(item.PanTiltWay) | 0x40);
             if (item.ZoomWay != Direction.Invalid)
                 data[3] |= (byte)(FindDirection(item.ZoomWay) | 0x80);
-            //平移,上仰速度
+            //pan and tilt speed
             this.data[4] = (byte)(((item.TiltSpeed * 15 / 64) << 4) | (item.PanSpeed * 15 / 64));
-            //变倍速度
+            //zoom speed
             this.data[5] = (byte)(item.ZoomSpeed * 15 / 100);
             SetCheckNum();
         }
@@ -291,7 +291,7 @@ namespace ALDEREL.PTZ.Core
         }
 
         /// <summary>
-        /// 设置校验码.
+        /// Sets the checksum.
         /// </summary>
         private void SetCheckNum()
         {

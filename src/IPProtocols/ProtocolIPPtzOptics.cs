@@ -179,7 +179,7 @@ namespace ALDEREL.PTZ.Core.IPProtocols
                     data = string.Format("{0}?ptzcmd&posset&{1}", PtzCgi, index);
                     break;
                 case PresetSubFunction.Clear:
-                    //没有看到请除指定预置点的命令，posclear的命令是清除当前预置点的设置。
+                    //No command to clear a given preset was found; posclear clears the current preset's setting.
                     break;
             }
             // For Clear this returns an empty string.
