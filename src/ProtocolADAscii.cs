@@ -15,7 +15,7 @@ namespace ALDEREL.PTZ.Core
         private const string WestCode = "La";
         private const string NorthCode = "Ua";
         private const string SouthCode = "Da";
-        private const int RepeateRate = 66;
+        private const int RepeatRate = 66;
 
         #region Construction
         public ProtocolADAscii()
@@ -25,7 +25,7 @@ namespace ALDEREL.PTZ.Core
 
             this.Capabilities[PtzCapability.Aux] = true;
             this.repeatable = true;
-            this.rate = RepeateRate;
+            this.rate = RepeatRate;
             this.data = new byte[ProtocolLength];
         }
 

@@ -9,7 +9,7 @@ namespace ALDEREL.PTZ.Core
     class ProtocolADManchester : ProtocolBase
     {
         private const int ProtocolLength = 64;
-        private const int RepeateRate = 66;
+        private const int RepeatRate = 66;
 
         #region Construction
         public ProtocolADManchester()
@@ -18,7 +18,7 @@ namespace ALDEREL.PTZ.Core
             this.capabilities[PtzCapability.Aux] = true;
             this.AuxCount = 3;
             this.repeatable = true;
-            rate = RepeateRate;
+            rate = RepeatRate;
             data = new byte[ProtocolLength];
             this.Capabilities[PtzCapability.Aux] = true;
         }
@@ -161,7 +161,7 @@ namespace ALDEREL.PTZ.Core
 
         /// <summary>
         /// Pan and tilt are queued as separate items so the serialized sequence sends one after the
-        /// other, each after RepeateRate.
+        /// other, each after RepeatRate.
         /// </summary>
         protected override void FreeMove(byte[] coordinates)
         {
@@ -175,13 +175,13 @@ namespace ALDEREL.PTZ.Core
                 byte[] panTiltCommand = this.PackPanTilt(free.PanTiltWay, free.PanSpeed, -1);
                 if (panTiltCommand != null)
                 {
-                    commands.Add(new DelayedCommandItem(RepeateRate, panTiltCommand, panTiltCommand.Length));
+                    commands.Add(new DelayedCommandItem(RepeatRate, panTiltCommand, panTiltCommand.Length));
                 }
 
                 panTiltCommand = PackPanTilt(free.PanTiltWay, -1, free.TiltSpeed);
                 if (panTiltCommand != null)
                 {
-                    commands.Add(new DelayedCommandItem(RepeateRate, panTiltCommand, panTiltCommand.Length));
+                    commands.Add(new DelayedCommandItem(RepeatRate, panTiltCommand, panTiltCommand.Length));
                 }
             }
 
@@ -190,7 +190,7 @@ namespace ALDEREL.PTZ.Core
                 byte[] zoomCommand = PackZoom(free.ZoomWay, free.ZoomSpeed);
                 if (zoomCommand != null)
                 {
-                    commands.Add(new DelayedCommandItem(RepeateRate, zoomCommand, zoomCommand.Length));
+                    commands.Add(new DelayedCommandItem(RepeatRate, zoomCommand, zoomCommand.Length));
                 }
             }
 

@@ -9,7 +9,7 @@ namespace ALDEREL.PTZ.Core
     class ProtocolADRS422RS485: ProtocolBase
     {
         private const int ProtocolLength = 8;
-        private const int RepeateRate = 40;
+        private const int RepeatRate = 40;
         private const string unsupportedInfo = "AD RS422/485 protocol doesn't support this operation. ";
 
         #region Construction
@@ -17,7 +17,7 @@ namespace ALDEREL.PTZ.Core
         {
             capabilities[PtzCapability.MenuOpeartion] = true;
             repeatable = true;
-            rate = RepeateRate;
+            rate = RepeatRate;
             // Room for several commands, since FreeMove copies a serialized sequence of items into
             // this buffer.
             data = new byte[ProtocolLength*10];

@@ -59,25 +59,23 @@ namespace ALDEREL.PTZ.Core
             {
                 if (type.IsClass && type.IsSubclassOf(typeof(ProtocolBase)))
                 {
-                    List<CustomAttributeData> clist = new List<CustomAttributeData>(type.CustomAttributes);
-                    if (clist.Count > 0)
+                    List<CustomAttributeData> attributes = new List<CustomAttributeData>(type.CustomAttributes);
+                    if (attributes.Count > 0)
                     {
                         // Only the first custom attribute is read, and its first constructor
                         // argument is taken as the protocol name. A subclass with no attributes is
                         // skipped, and a first attribute whose first argument is not a string
                         // never matches.
-                        String prot = clist[0].ConstructorArguments[0].Value as String;
+                        String name = attributes[0].ConstructorArguments[0].Value as String;
 
                         // If several subclasses carry the same name, the loop keeps going and the
                         // last match in type order wins. No match returns null rather than
                         // throwing.
-                        if (prot == protocol)
+                        if (name == protocol)
                         {
                             // CreateInstance by name needs a constructor with no arguments that
                             // reflection can reach, because the base constructor is internal.
-                            object o = assembly.CreateInstance(type.FullName);
-
-                            inst = o as ProtocolBase;
+                            inst = assembly.CreateInstance(type.FullName) as ProtocolBase;
                         }
                     }
                 }

@@ -19,7 +19,7 @@ namespace ALDEREL.PTZ.Core
         const byte SetPresetCommandID = 0x89;
         const byte GoToPresetCommandID = 0x8a;
 
-        const byte FocusCmmandID = 0xa1;
+        const byte FocusCommandID = 0xa1;
         const byte ZoomCommandID = 0xa2;
         const byte IrisCommandID = 0xa5;
 
@@ -106,16 +106,16 @@ namespace ALDEREL.PTZ.Core
             switch (subFunc)
             {
                 case FocusSubFunction.Auto:
-                    FillRegularCommand(FocusCmmandID, 0x00);
+                    FillRegularCommand(FocusCommandID, 0x00);
                     break;
                 case FocusSubFunction.Manual:
-                    FillRegularCommand(FocusCmmandID, 0x01);
+                    FillRegularCommand(FocusCommandID, 0x01);
                     break;
                 case FocusSubFunction.Far:
-                    FillRegularCommand(FocusCmmandID, 0x03);
+                    FillRegularCommand(FocusCommandID, 0x03);
                     break;
                 case FocusSubFunction.Near:
-                    FillRegularCommand(FocusCmmandID, 0x02);
+                    FillRegularCommand(FocusCommandID, 0x02);
                     break;
                 case FocusSubFunction.Stop:
                     // Length 0 means nothing is sent on focus stop.

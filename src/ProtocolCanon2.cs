@@ -20,7 +20,7 @@ namespace ALDEREL.PTZ.Core
         const byte SetPresetCommandID = 0x82;
         const byte GoToPresetCommandID = 0x83;
 
-        const byte FocusCmmandID = 0xa1;// USED
+        const byte FocusCommandID = 0xa1;// USED
         const byte ZoomCommandID = 0xa2;// USED
         const byte IrisCommandID = 0xa5;
 
@@ -61,20 +61,20 @@ namespace ALDEREL.PTZ.Core
             switch (subFunc)
             {
                 case FocusSubFunction.Auto:
-                    FillRegularCommand(FocusCmmandID, 0x00);
+                    FillRegularCommand(FocusCommandID, 0x00);
                     break;
                 case FocusSubFunction.Manual:
-                    FillRegularCommand(FocusCmmandID, 0x01);
+                    FillRegularCommand(FocusCommandID, 0x01);
                     break;
                 case FocusSubFunction.Far:
-                    FillRegularCommand(FocusCmmandID, 0x03);
+                    FillRegularCommand(FocusCommandID, 0x03);
                     break;
                 case FocusSubFunction.Near:
-                    FillRegularCommand(FocusCmmandID, 0x02);
+                    FillRegularCommand(FocusCommandID, 0x02);
                     break;
                 case FocusSubFunction.Stop:
                     // Focus stop is sent as the manual focus command, which ends focus drive.
-                    FillRegularCommand(FocusCmmandID, 0x01);
+                    FillRegularCommand(FocusCommandID, 0x01);
                     break;
                 default:
                     break;
@@ -146,9 +146,9 @@ namespace ALDEREL.PTZ.Core
             // An empty list means no axis is moving, so a full stop is sent instead.
             if (commandList.Count > 0)
             {
-                byte[] ptzCommndlist = DelayedCommandSerializer.Serialize(commandList);
-                Array.Copy(ptzCommndlist, this.data, ptzCommndlist.Length);
-                length = ptzCommndlist.Length;
+                byte[] ptzCommandList = DelayedCommandSerializer.Serialize(commandList);
+                Array.Copy(ptzCommandList, this.data, ptzCommandList.Length);
+                length = ptzCommandList.Length;
             }
             else
             {
@@ -174,7 +174,7 @@ namespace ALDEREL.PTZ.Core
             commandList.Add(command);
 
             // Focus parameter 1 (manual) stops focus drive as part of the stop sequence.
-            ptzCmd = this.FillRegularCommand(FocusCmmandID, 1);
+            ptzCmd = this.FillRegularCommand(FocusCommandID, 1);
             command = new DelayedCommandItem(10, ptzCmd, ptzCmd.Length);
             commandList.Add(command);
 

@@ -55,7 +55,6 @@ namespace ALDEREL.PTZ.Core
             {
                 List<DelayedCommandItem> cmd = new List<DelayedCommandItem>();
 
-                DelayedCommandItem tmp;
                 // Scales the 0-63 input speed to 0-255, e.g. 63 gives 255 and 32 gives 129. The
                 // input is read straight from the raw coordinates rather than from the
                 // FreeMoveItem.
@@ -66,13 +65,11 @@ namespace ALDEREL.PTZ.Core
                 Fill6BytesPacket(0x0E, panSpeed, tiltSpeed);
                 // The item is built from the current packet contents before Fill6BytesPacket
                 // overwrites the buffer with the next command.
-                tmp = new DelayedCommandItem(10, this.data, this.length);
-                cmd.Add(tmp);
+                cmd.Add(new DelayedCommandItem(10, this.data, this.length));
                 // Pan/tilt and zoom bits sit in different ranges of the same byte, so OR-ing them
                 // lets one packet move and zoom at once.
                 Fill6BytesPacket(0x01, (byte)(FindDirection(item.PanTiltWay) | FindDirection(item.ZoomWay)), 0x00);
-                tmp = new DelayedCommandItem(10, this.data, this.length);
-                cmd.Add(tmp);
+                cmd.Add(new DelayedCommandItem(10, this.data, this.length));
 
                 byte[] buf = DelayedCommandSerializer.Serialize(cmd);
                 // The serialized sequence replaces the single packet in the buffer, and length is
@@ -146,11 +143,9 @@ namespace ALDEREL.PTZ.Core
                     // Setting a preset sends two 5-byte packets, command 0x06 and then 0x05, each
                     // with a delay of 10.
                     Fill5BytesPacket(0x06, index);
-                    DelayedCommandItem tmp = new DelayedCommandItem(10, this.data, this.length);
-                    cmd.Add(tmp);
+                    cmd.Add(new DelayedCommandItem(10, this.data, this.length));
                     Fill5BytesPacket(0x05, index);
-                    tmp = new DelayedCommandItem(10, this.data, this.length);
-                    cmd.Add(tmp);
+                    cmd.Add(new DelayedCommandItem(10, this.data, this.length));
                     byte[] buf = DelayedCommandSerializer.Serialize(cmd);
                     Array.Copy(buf, this.data, buf.Length);
                     this.length = buf.Length;

@@ -138,12 +138,12 @@ namespace ALDEREL.PTZ.Core
                 int pos = str.IndexOf("gi");
                 if (pos >= 0)
                 {
-                    string crrtIrisValue = str.Substring(pos + 2);
-                    if (crrtIrisValue.Length >= 3)
+                    string currentIrisValue = str.Substring(pos + 2);
+                    if (currentIrisValue.Length >= 3)
                     {
                         // The three hex digits after "gi" are the absolute iris value. For
                         // example, "gi5DC" gives 0x5DC = 1500.
-                        _irisPos = Convert.ToInt32(crrtIrisValue.Substring(0, 3), 16);
+                        _irisPos = Convert.ToInt32(currentIrisValue.Substring(0, 3), 16);
                         _logger.Debug(string.Format("Iris position is {0:X03}", _irisPos));
                         result = true;
                     }
@@ -175,15 +175,12 @@ namespace ALDEREL.PTZ.Core
                 Thread.Sleep(10);
                 int count = output.Read(buffer, dataOffset, buffer.Length - dataOffset);
                 dataOffset += count;
-                bool ready = false;
                 if (count > 0)
                 {
                     response = new byte[dataOffset];
                     Array.Copy(buffer, 0, response, 0, response.Length);
-                    ready = true;
-                }
-                if (ready)
                     break;
+                }
                 Thread.Sleep(10);
             }
 
@@ -205,7 +202,7 @@ namespace ALDEREL.PTZ.Core
             string irisCmd = string.Empty;
             // Open/Close start from the last cached value and do not update it. Repeated presses
             // without a new CacheIrisPosition send the same target.
-            int crrtIrisValue = _irisPos;
+            int currentIrisValue = _irisPos;
 
             switch (subFunc)
             {
@@ -220,11 +217,11 @@ namespace ALDEREL.PTZ.Core
                 case IrisSubFunction.Open:
                     // The target is clamped to 0xFFF and written as three uppercase hex digits
                     // after "AXI".
-                    irisCmd += string.Format("AXI{0:X03}", Math.Min(0xFFF, crrtIrisValue + step));
+                    irisCmd += string.Format("AXI{0:X03}", Math.Min(0xFFF, currentIrisValue + step));
                     break;
                 case IrisSubFunction.Close:
                     // The lower clamp is 0x555.
-                    irisCmd += string.Format("AXI{0:X03}", Math.Max(0x555, crrtIrisValue - step));
+                    irisCmd += string.Format("AXI{0:X03}", Math.Max(0x555, currentIrisValue - step));
                     break;
                 default:
                     break;
