@@ -158,7 +158,7 @@ namespace ALDEREL.PTZ.Core.IPProtocols
 
             // This must run before GetServices and InitServices so that deviceTimeOffset is set
             // when the clients are created.
-            DateTime deviceTime = GetDeviceTime(client);
+            GetDeviceTime(client);
 
             GetServices(client);
             InitServices(client);
@@ -170,7 +170,7 @@ namespace ALDEREL.PTZ.Core.IPProtocols
             if (_onvifVersions[0].Major < 2)
             {
                 this.InDevicePresets = new Preset[0];
-                OnvifPtzServiceReference.PTZPreset[] presets = controller.EnumPresets();
+                controller.EnumPresets();
             }
             else
             {
